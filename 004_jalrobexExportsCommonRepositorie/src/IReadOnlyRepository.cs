@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using jalrobex.storage.V0;
+
+namespace jalrobex.Exports.Common.Repositories
+{
+    public interface IReadOnlyQueueItemRepository
+    {
+        IEnumerable<ftQueueItem> GetEnumerable();
+    }
+
+    public interface IReadOnlyReceiptJournalRepository
+    {
+        IEnumerable<ftReceiptJournal> GetEnumerable();
+    }
+}
