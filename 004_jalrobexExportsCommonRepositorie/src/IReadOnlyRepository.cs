@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using jalrobex.Exports.Common.Models;
 using jalrobex.storage.V0;
 
 namespace jalrobex.Exports.Common.Repositories
@@ -11,5 +12,10 @@ namespace jalrobex.Exports.Common.Repositories
     public interface IReadOnlyReceiptJournalRepository
     {
         IEnumerable<ftReceiptJournal> GetEnumerable();
+    }
+
+    public interface IReadOnlyReceiptReferenceRepository
+    {
+        IEnumerable<ReceiptReferencesGroupedData> GetEnumerable();
     }
 }

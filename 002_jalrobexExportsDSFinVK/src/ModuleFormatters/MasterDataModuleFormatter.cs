@@ -8,6 +8,7 @@ using jalrobex.Exports.DSFinVK.Csv;
 using jalrobex.Exports.DSFinVK.Factories.MasterData;
 using jalrobex.Exports.DSFinVK.ModuleFormatters.Interfaces;
 using jalrobex.Exports.DSFinVK.Models;
+using jalrobex.Exports.DSFinVK.Models.MasterData;
 using jalrobex.ifPOS.v1;
 using jalrobex.storage.V0;
 using jalrobex.storage.V0.MasterData;

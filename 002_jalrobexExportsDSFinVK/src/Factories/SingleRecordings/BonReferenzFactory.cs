@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using jalrobex.Exports.Common.Helpers;
 using jalrobex.Exports.Common.Models;
-using jalrobex.Exports.DSFinVK.Attributes;
 using jalrobex.Exports.DSFinVK.Extensions;
 using jalrobex.Exports.DSFinVK.Models;
 using jalrobex.Exports.DSFinVK.Models.SingleRecordings;
