@@ -7,7 +7,6 @@ using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
 using Microsoft.ApplicationInsights;
 using jalrobex.service.launcher.Constants;
-using jalrobex.service.launcher.Logging;
 using jalrobex.service.launcher.Helpers;
 using System.IO;
 

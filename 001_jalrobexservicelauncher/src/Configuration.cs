@@ -800,6 +800,33 @@ namespace jalrobex.service.launcher
             }
         }
 
+        /// <summary>
+        /// Saves a start argument "-key=value" through the setter of its key (the proxy through
+        /// TrySetProxy); a key this class doesn't name is ignored.
+        /// </summary>
+        internal static void SetFromArgument(string key, string value)
+        {
+            switch (key.ToLower())
+            {
+                case _CashBoxIdKey: CashBoxId = Guid.Parse(value); break;
+                case _AccessTokenKey: AccessToken = value; break;
+                case _UseOfflineKey: UseOffline = bool.Parse(value); break;
+                case _telemetryOptOutKey: TelemetryOptOut = bool.Parse(value); break;
+                case _ServiceFolderKey: ServiceFolder = value; break;
+                case _SandboxKey: Sandbox = bool.Parse(value); break;
+                case _SSLValidationKey: SSLValidation = bool.Parse(value); break;
+                case _AppInsightsKey: AppInsights = bool.Parse(value); break;
+                case _PackagesUrlKey: PackagesUrl = value; break;
+                case _LogFileKey: LogFile = value; break;
+                case _LogLevelKey: Verbosity = (LogLevel)Enum.Parse(typeof(LogLevel), value, true); break;
+                case _nativeLibArchitectureKey: NativeLibArchitecture = value; break;
+                case _ConnectionTimeoutKey: ConnectionTimeout = int.Parse(value); break;
+                case _ConnectionRetryKey: ConnectionRetry = int.Parse(value); break;
+                case _ScuTimeoutKey: ScuTimeout = int.Parse(value); break;
+                case _ProxyKey: TrySetProxy(value); break;
+            }
+        }
+
         internal static WebProxy TryCreateProxy(string proxyString)
         {
             var address = String.Empty;

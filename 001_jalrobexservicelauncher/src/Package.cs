@@ -47,7 +47,7 @@ namespace jalrobex.service.launcher
         public IPackageRepository nugetFeed { get { return PackageRepositoryFactory.Default.CreateRepository(nugetFeedUrl); } }
         public IPackageRepository localFeed { get { return PackageRepositoryFactory.Default.CreateRepository(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location)); } }        
 
-        class PackageCredentialProvider: ICredentialProvider
+        internal class PackageCredentialProvider: ICredentialProvider
         {
             public ICredentials GetCredentials(Uri uri, IWebProxy proxy, CredentialType credentialType, bool retrying)
             {

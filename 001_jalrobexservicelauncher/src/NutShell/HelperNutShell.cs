@@ -1,8 +1,6 @@
 using System;
 using jalrobex.Middleware.Abstractions;
 using Microsoft.Extensions.Logging;
-using jalrobex.service.launcher.Connector;
-using jalrobex.service.launcher.Contracts;
 using jalrobex.service.launcher.Helpers;
 using jalrobex.service.launcher.Extensions;
 using jalrobex.service.launcher.NutShell.Bootstrapping;

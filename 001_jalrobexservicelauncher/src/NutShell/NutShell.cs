@@ -4,7 +4,6 @@ using Microsoft.Extensions.Logging;
 using jalrobex.service.launcher.Constants;
 using jalrobex.service.launcher.Extensions;
 using System.Collections.Generic;
-using Serilog;
 using Microsoft.Extensions.Logging.ApplicationInsights;
 using System.Runtime.Remoting;
 

@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using jalrobex.ifPOS.v1;
-using jalrobex.service.launcher.Connector;
-using jalrobex.service.launcher.Internal;
 using System.ServiceModel;
 using Microsoft.Extensions.Logging;
 using jalrobex.Middleware.Abstractions;
-using jalrobex.service.launcher.Contracts;
 using jalrobex.service.launcher.Helpers;
 using jalrobex.service.launcher.Extensions;
 using jalrobex.service.launcher.NutShell.Bootstrapping;
@@ -42,7 +39,7 @@ namespace jalrobex.service.launcher.NutShell
                 messageObject.Configuration.Add("OnMessage", new Action<string>(OnMessage));
 
                 var instance = GetPosInstance(messageObject);
-                HostingHelper.SetupServiceForObject(messageObject, instance, _serviceCollection);
+                _nutShells.AddRange(HostingHelper.SetupServiceForObject(messageObject, instance, _serviceCollection));
             }
             catch (AggregateException aggregateException)
             {

@@ -42,7 +42,7 @@ namespace jalrobex.service.launcher.NutShell
 
                 _serviceCollection.BuildServiceProvider().GetRequiredService<ILoggerFactory>();
 
-                HostingHelper.SetupServiceForObject(configuration, instance, _serviceCollection);
+                _sscdServiceInstances.AddRange(HostingHelper.SetupServiceForObject(configuration, instance, _serviceCollection));
 
                 // Only disposable instances are tracked. Stop never releases any other instance.
                 var instanceDisposable = instance as IDisposable;

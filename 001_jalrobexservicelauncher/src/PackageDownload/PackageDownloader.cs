@@ -9,6 +9,7 @@ using jalrobex.service.launcher.Helpers;
 using Microsoft.Extensions.Logging;
 using NuGet;
 using HttpClient = NuGet.HttpClient;
+using static jalrobex.service.launcher.Package;
 
 namespace jalrobex.service.launcher.PackageDownload
 {

@@ -6,6 +6,8 @@ namespace jalrobex.ifPOS.v1
     public class ReceiptRequest
     {
         public string ftPosSystemId { get; set; }
+        public string cbTerminalID { get; set; }
+        public string cbReceiptReference { get; set; }
         public DateTime cbReceiptMoment { get; set; }
         public ChargeItem[] cbChargeItems { get; set; }
         public PayItem[] cbPayItems { get; set; }
