@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading;
 using jalrobex.service.launcher.Constants;
 using jalrobex.service.launcher.Extensions;
@@ -18,7 +19,8 @@ namespace jalrobex.service.launcher
         /// </summary>
         public static int Main(string[] args)
         {
-            foreach (var arg in args)
+            // The proxy last: it is stored encrypted with the access token.
+            foreach (var arg in args.OrderBy(a => a.StartsWith("-proxy=")))
             {
                 var separator = arg.IndexOf('=');
                 if (arg.StartsWith("-") && separator > 1)

@@ -66,6 +66,10 @@ namespace jalrobex.service.launcher
 
         private void InstallPackages(Configuration configuration)
         {
+            if (!Configuration.UseOffline)
+            {
+                PackageDownloader.InitializeCredentialProvider();
+            }
             var packageDownloader = new PackageDownloader(_packageDownloaderLogger, Path.Combine(Path.GetDirectoryName(Configuration.GetEntryAssembly().Location), "packages"), Configuration.PackagesUrl, Configuration.Sandbox);
             var packages = configuration.Data.ftSignaturCreationDevices.Concat(configuration.Data.ftQueues).Concat(configuration.Data.helpers);
             foreach (var package in packages)

@@ -6,6 +6,7 @@ using Xunit;
 
 namespace jalrobex.service.launcher.Tests
 {
+    [Collection("Configuration")]
     public class ConfigurationTests
     {
         [Fact]

@@ -19,13 +19,8 @@ namespace jalrobex.service.launcher.Tests
         [Fact]
         public async Task QueueStartedOfflineFromTheLocalFeedAnswersEchoAndSignOnItsRestUrl()
         {
-            // The launcher as its user installs it: the exe and its libraries, the packages folder and configuration.json beside it.
             var bin = AppDomain.CurrentDomain.BaseDirectory;
-            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "launcher-" + Guid.NewGuid())).FullName;
-            foreach (var file in Directory.GetFiles(bin).Where(f => f.EndsWith(".dll") || f.EndsWith(".exe")))
-            {
-                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
-            }
+            var folder = CreateLauncherFolder();
             var packages = Directory.CreateDirectory(Path.Combine(folder, "packages")).FullName;
             Pack(packages, "jalrobex.ifPOS", "1.0.0", bin);
             Pack(packages, "jalrobex.Middleware.Abstractions", "1.0.0", bin);
@@ -35,24 +30,11 @@ namespace jalrobex.service.launcher.Tests
 
             var cashBoxId = Guid.NewGuid();
             var output = new StringBuilder();
-            var launcher = Process.Start(new ProcessStartInfo("mono", $"jalrobex.service.launcher.exe -useoffline=true -cashboxid={cashBoxId} -servicefolder=\"{Path.Combine(folder, "service")}\" -telemetry-optout=true")
-            {
-                WorkingDirectory = folder,
-                UseShellExecute = false,
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true
-            });
-            launcher.OutputDataReceived += (sender, e) => { lock (output) { output.AppendLine(e.Data); } };
-            launcher.BeginOutputReadLine();
+            var launcher = StartLauncher(folder, $"-useoffline=true -cashboxid={cashBoxId} -servicefolder=\"{Path.Combine(folder, "service")}\" -telemetry-optout=true", output);
             try
             {
                 var pos = new MonoHttpPos(new HttpPosClientOptions { Url = new Uri("http://localhost:18412/queue") });
-                EchoResponse echo = null;
-                for (var tries = 0; echo == null && tries < 60 && !launcher.HasExited; tries++)
-                {
-                    try { echo = await pos.EchoAsync(new EchoRequest { Message = "Hello" }); }
-                    catch (HttpRequestException) { await Task.Delay(1000); }
-                }
+                var echo = await WaitForEchoAsync(pos, launcher);
                 Assert.Equal("Hello", echo?.Message);
 
                 var first = await pos.SignAsync(new ReceiptRequest { cbReceiptReference = "R-1", cbTerminalID = "T1", cbReceiptMoment = DateTime.UtcNow });
@@ -62,10 +44,8 @@ namespace jalrobex.service.launcher.Tests
             }
             finally
             {
-                Process.Start("kill", $"-INT {launcher.Id}").WaitForExit();
-                Assert.True(launcher.WaitForExit(30000));
+                Stop(launcher);
             }
-            launcher.WaitForExit();
             Assert.Equal(0, launcher.ExitCode);
             Assert.Contains("Installed package jalrobex.Middleware.Queue.InMemory 1.3.5", output.ToString());
             Assert.Contains("Stopped", output.ToString());
@@ -74,7 +54,51 @@ namespace jalrobex.service.launcher.Tests
             Directory.Delete(folder, true);
         }
 
-        private static void Pack(string feed, string id, string version, string bin, params string[] dependencies)
+        /// <summary>The launcher as its user installs it: the exe and its libraries in a folder of their own.</summary>
+        internal static string CreateLauncherFolder()
+        {
+            var bin = AppDomain.CurrentDomain.BaseDirectory;
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "launcher-" + Guid.NewGuid())).FullName;
+            foreach (var file in Directory.GetFiles(bin).Where(f => f.EndsWith(".dll") || f.EndsWith(".exe")))
+            {
+                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+            }
+            return folder;
+        }
+
+        internal static Process StartLauncher(string folder, string arguments, StringBuilder output)
+        {
+            var launcher = Process.Start(new ProcessStartInfo("mono", "jalrobex.service.launcher.exe " + arguments)
+            {
+                WorkingDirectory = folder,
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true
+            });
+            launcher.OutputDataReceived += (sender, e) => { lock (output) { output.AppendLine(e.Data); } };
+            launcher.BeginOutputReadLine();
+            return launcher;
+        }
+
+        internal static async Task<EchoResponse> WaitForEchoAsync(IPOS pos, Process launcher)
+        {
+            for (var tries = 0; tries < 60 && !launcher.HasExited; tries++)
+            {
+                try { return await pos.EchoAsync(new EchoRequest { Message = "Hello" }); }
+                catch (HttpRequestException) { await Task.Delay(1000); }
+            }
+            return null;
+        }
+
+        /// <summary>Ctrl+C, then waits for the launcher to stop.</summary>
+        internal static void Stop(Process launcher)
+        {
+            Process.Start("kill", $"-INT {launcher.Id}").WaitForExit();
+            Assert.True(launcher.WaitForExit(30000));
+            launcher.WaitForExit();
+        }
+
+        internal static void Pack(string feed, string id, string version, string bin, params string[] dependencies)
         {
             var builder = new PackageBuilder { Id = id, Version = SemanticVersion.Parse(version), Description = id };
             builder.Authors.Add("tests");
