@@ -49,6 +49,8 @@ namespace jalrobex.service.launcher
             {
                 Host(helper, _helpers, (nutShell, domain) => nutShell.Start(domain, helper));
             }
+            var messageRelay = new MessageRelay(_helpers.ToArray());
+            _queues.ForEach(queue => queue.Message += messageRelay.SendMessage);
             _helpers.ForEach(helper => Try("StartEnd", helper.StartEnd));
             _logger.LogInformation("Started {0} SCUs, {1} queues and {2} helpers", _sscds.Count, _queues.Count, _helpers.Count);
         }
@@ -160,6 +162,29 @@ namespace jalrobex.service.launcher
                 return file == null ? null : Assembly.LoadFrom(file);
             };
             ConnectionHelpers.SetupProxy();
+        }
+
+        /// <summary>
+        /// Hands each message a queue raises on to every helper. It crosses into the queue's domain by value,
+        /// holding proxies of the helpers, so a message goes from the queue's domain straight to theirs.
+        /// </summary>
+        [Serializable]
+        private class MessageRelay
+        {
+            private readonly HelperNutShell[] _helpers;
+
+            public MessageRelay(HelperNutShell[] helpers)
+            {
+                _helpers = helpers;
+            }
+
+            public void SendMessage(string jsonMessage)
+            {
+                foreach (var helper in _helpers)
+                {
+                    helper.SendMessage(jsonMessage);
+                }
+            }
         }
 
         private void Try(string step, Action action)

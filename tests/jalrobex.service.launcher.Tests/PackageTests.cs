@@ -11,6 +11,7 @@ using Xunit;
 
 namespace jalrobex.service.launcher.Tests
 {
+    [Collection("AppDomain data")]
     public class PackageTests
     {
         [Theory]

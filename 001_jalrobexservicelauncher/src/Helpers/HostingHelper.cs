@@ -73,7 +73,8 @@ namespace jalrobex.service.launcher.Helpers
 
         /// <summary>
         /// The service contract and the object that serves it. Under Mono, whose WCF can't dispatch
-        /// task-based operations, a v1 IPOS is served through MonoPos and an IDESSCD through MonoDESSCD.
+        /// task-based operations, a v1 IPOS is served through MonoPos, an IDESSCD through MonoDESSCD and an
+        /// IMESSCD through MonoMESSCD.
         /// </summary>
         internal static (Type Contract, object Service) GetContract(object instance)
         {
@@ -83,8 +84,8 @@ namespace jalrobex.service.launcher.Helpers
                     return RuntimeHelpers.IsMono ? (typeof(IMonoPos), new MonoPos(pos)) : (typeof(ifPOS.v1.IPOS), instance);
                 case IDESSCD sscd:
                     return RuntimeHelpers.IsMono ? (typeof(IMonoDESSCD), new MonoDESSCD(sscd)) : (typeof(IDESSCD), instance);
-                case IMESSCD _:
-                    return (typeof(IMESSCD), instance);
+                case IMESSCD sscd:
+                    return RuntimeHelpers.IsMono ? (typeof(IMonoMESSCD), new MonoMESSCD(sscd)) : (typeof(IMESSCD), instance);
                 case IPOS _:
                     return (typeof(IPOS), instance);
                 case IATSSCD _:

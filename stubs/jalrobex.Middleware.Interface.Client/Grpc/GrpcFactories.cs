@@ -1,4 +1,4 @@
-// Stand-in for the maker's jalrobex.Middleware.Interface.Client.Grpc factories (no registry serves them): the members this project calls, not yet connected.
+// Stand-in for the maker's jalrobex.Middleware.Interface.Client.Grpc factories (no registry serves them, nor the gRPC contracts they need): each says so when called.
 using System;
 using System.Threading.Tasks;
 using Grpc.Core;

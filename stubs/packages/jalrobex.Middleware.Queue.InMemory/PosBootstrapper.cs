@@ -1,7 +1,8 @@
-// Stand-in for a jalrobex middleware queue package's bootstrapper: registers the in-memory queue.
+// Stand-in for a jalrobex middleware queue package's bootstrapper: registers the in-memory queue with the DE SCU client factory the launcher hands in.
 using System;
 using System.Collections.Generic;
 using jalrobex.ifPOS.v1;
+using jalrobex.ifPOS.v1.de;
 using jalrobex.Middleware.Abstractions;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -14,7 +15,7 @@ namespace jalrobex.Middleware.Queue.InMemory
 
         public void ConfigureServices(IServiceCollection services)
         {
-            services.AddSingleton<IPOS>(new Queue(Id, Configuration));
+            services.AddSingleton<IPOS>(provider => new Queue(Id, Configuration, provider.GetService<IClientFactory<IDESSCD>>()));
         }
     }
 }

@@ -13,5 +13,8 @@ namespace jalrobex.ifPOS.v1.me
         public string Message { get; set; }
     }
 
-    public class ScuMeEchoResponse { }
+    public class ScuMeEchoResponse
+    {
+        public string Message { get; set; }
+    }
 }
