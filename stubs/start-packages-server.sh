@@ -12,4 +12,4 @@ for project in stubs/jalrobex.ifPOS stubs/jalrobex.Middleware.Abstractions stubs
 done
 cp "${2:-stubs/samples/configuration.json}" "$cashbox/configuration.json"
 printf c2VjcmV0LXRva2Vu > "$cashbox/accesstoken"
-exec dotnet run --project stubs/jalrobex.PackagesServer -- out/server "$port"
+exec dotnet run --project stubs/jalrobex.PackagesServer -- "$PWD/out/server" "$port"
