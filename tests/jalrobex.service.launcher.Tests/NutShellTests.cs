@@ -6,8 +6,10 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.ServiceModel;
 using System.Text;
 using System.Threading.Tasks;
+using jalrobex.ifPOS.v0;
 using jalrobex.ifPOS.v1;
 using jalrobex.ifPOS.v1.de;
 using jalrobex.Middleware.Abstractions;
@@ -21,6 +23,7 @@ using jalrobex.service.launcher.NutShell.Bootstrapping;
 using jalrobex.storage.serialization.V0;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace jalrobex.service.launcher.Tests
@@ -72,13 +75,74 @@ namespace jalrobex.service.launcher.Tests
                 hosts.ForEach(host => host.Close());
             }
 
-            string log;
-            using (var reader = new StreamReader(new FileStream(logFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            Assert.Equal(new[] { "Helper StartBegin", "Helper StartEnd", "Helper echo answered by the queue at rest://127.0.0.1:18511/queue: Hello queue!", "Helper message: {\"ftQueueRow\":1}", "Helper StopBegin", "Helper StopEnd" }, HelperCalls(logFile));
+        }
+
+        [Fact]
+        public void AHelperBelow131IsCreatedByHelperNutShellAndItsTelemetryReachesTheLog()
+        {
+            var logFile = SetDomainData("jalrobex.Middleware.Helper.Log");
+            AppDomain.CurrentDomain.SetData("TelemetryOptOut", false);
+            var helper = new HelperNutShell();
+            helper.Start(AppDomain.CurrentDomain, new PackageConfiguration { Id = Guid.NewGuid(), Package = "jalrobex.Middleware.Helper.Log", Version = "1.3.0" });
+            helper.StartEnd();
+            helper.SendMessage("{\"ftQueueRow\":1}");
+            helper.StopBegin();
+            helper.Stop();
+
+            Assert.Equal(new[] { "Helper Init", "Helper StartBegin", "Helper StartEnd", "Helper message: {\"ftQueueRow\":1}", "Helper StopBegin", "Helper StopEnd" }, HelperCalls(logFile));
+        }
+
+        [Theory]
+        [InlineData("1.2.0", 18600)]
+        [InlineData("1.3.0", 18601)]
+        public async Task AnOlderQueueHostedByQueueNutShellAnswersEcho(string version, int port)
+        {
+            SetDomainData("jalrobex.Middleware.Queue.InMemory");
+            var nutShell = new QueueNutShell();
+            nutShell.Start(JsonConvert.SerializeObject(new PackageConfiguration { Id = Guid.NewGuid(), Package = "jalrobex.Middleware.Queue.InMemory", Version = version, Url = new[] { $"rest://localhost:{port}/queue" } }));
+            try
             {
-                log = reader.ReadToEnd();
+                var pos = new MonoHttpPos(new HttpPosClientOptions { Url = new Uri($"http://127.0.0.1:{port}/queue") });
+                Assert.Equal("Hello", (await pos.EchoAsync(new EchoRequest { Message = "Hello" })).Message);
             }
-            var calls = log.Split('\n').Where(line => line.Contains(": Helper ")).Select(line => line.Substring(line.IndexOf(": Helper ") + 2).Trim());
-            Assert.Equal(new[] { "Helper StartBegin", "Helper StartEnd", "Helper echo answered by the queue at rest://127.0.0.1:18511/queue: Hello queue!", "Helper message: {\"ftQueueRow\":1}", "Helper StopBegin", "Helper StopEnd" }, calls);
+            finally
+            {
+                nutShell.Stop();
+            }
+        }
+
+        [Fact]
+        public void AnIATSSCDHostedBySSCDNutShellAnswersEchoOverSoap()
+        {
+            SetDomainData("jalrobex.Middleware.SCU.AT.InMemory");
+            var nutShell = new SSCDNutShell();
+            nutShell.Start(new PackageConfiguration { Id = Guid.NewGuid(), Package = "jalrobex.Middleware.SCU.AT.InMemory", Version = "1.2.0", Url = new[] { "http://localhost:18602/scu" } });
+            try
+            {
+                Assert.Equal("Hello", new ChannelFactory<IATSSCD>(new BasicHttpBinding(), "http://127.0.0.1:18602/scu").CreateChannel().Echo("Hello"));
+            }
+            finally
+            {
+                nutShell.Stop();
+            }
+        }
+
+        [Fact]
+        public async Task ADESSCDBelow131HostedBySSCDNutShellAnswersEcho()
+        {
+            SetDomainData("jalrobex.Middleware.SCU.DE.InMemory");
+            var nutShell = new SSCDNutShell();
+            nutShell.Start(new PackageConfiguration { Id = Guid.NewGuid(), Package = "jalrobex.Middleware.SCU.DE.InMemory", Version = "1.3.0", Url = new[] { "rest://localhost:18603/scu" } });
+            try
+            {
+                var scu = new DESSCDClientFactory().CreateClient(new ClientConfiguration { Url = "rest://127.0.0.1:18603/scu", UrlType = "rest" });
+                Assert.Equal("Hello", (await scu.EchoAsync(new ScuDeEchoRequest { Message = "Hello" })).Message);
+            }
+            finally
+            {
+                nutShell.Stop();
+            }
         }
 
         [Fact]
@@ -131,10 +195,11 @@ namespace jalrobex.service.launcher.Tests
 
             // Refused at first, answered by the retry once the SCU is up.
             configuration.RetryCount = 1;
+            var scu = new InMemoryDESSCD(); // its RSA key takes seconds under Mono
             var watch = Stopwatch.StartNew();
             var echo = factory.CreateClient(configuration).EchoAsync(new ScuDeEchoRequest { Message = "Hello" });
             await Task.Delay(1000);
-            var hosts = HostingHelper.SetupServiceForObject(new PackageConfiguration { Id = Guid.NewGuid(), Url = new[] { "rest://localhost:18516/scu" } }, new InMemoryDESSCD(), new ServiceCollection().AddLogging());
+            var hosts = HostingHelper.SetupServiceForObject(new PackageConfiguration { Id = Guid.NewGuid(), Url = new[] { "rest://localhost:18516/scu" } }, scu, new ServiceCollection().AddLogging());
             try
             {
                 Assert.Equal("Hello", (await echo).Message);
@@ -143,6 +208,15 @@ namespace jalrobex.service.launcher.Tests
             finally
             {
                 hosts.ForEach(host => host.Close());
+            }
+        }
+
+        /// <summary>The helper's lines in the log, from "Helper" on.</summary>
+        private static string[] HelperCalls(string logFile)
+        {
+            using (var reader = new StreamReader(new FileStream(logFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            {
+                return reader.ReadToEnd().Split('\n').Where(line => line.Contains(": Helper ")).Select(line => line.Substring(line.IndexOf(": Helper ") + 2).Trim()).ToArray();
             }
         }
 

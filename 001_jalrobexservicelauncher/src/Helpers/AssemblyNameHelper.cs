@@ -10,9 +10,9 @@ namespace jalrobex.service.launcher.Helpers
         public static string GetAssemblyNameByVersion(string version, string package)
         {
             var semanticVersion = new SemanticVersion(version);
-            // Versions below 1.3 use the ".net40.dll" name. For example, "1.2.5" with package "P"
-            // gives "P.net40.dll", and "1.3.0" gives "P.dll". An invalid version string throws.
-            return semanticVersion.Version < Version_1_3 ? $"{package}.net40.dll" : $"{package}.dll";
+            // Versions below 1.3 use the ".net40" name. For example, "1.2.5" with package "P"
+            // gives "P.net40", and "1.3.0" gives "P". An invalid version string throws.
+            return semanticVersion.Version < Version_1_3 ? $"{package}.net40" : package;
         }
     }
 }

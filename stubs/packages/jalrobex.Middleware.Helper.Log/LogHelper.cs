@@ -1,12 +1,15 @@
-// Stand-in for a jalrobex helper package: its IHelper logs each lifecycle call and message and, at StartEnd, echoes the queue at "posurl" (rest:// for REST, else SOAP).
+// Stand-in for a jalrobex helper package: its IHelper logs each lifecycle call and message and, at StartEnd, echoes the queue at "posurl" (rest:// for REST, else SOAP); below 1.3.1 its type named like the package reports them as telemetry.
 using System;
 using System.Collections.Generic;
 using jalrobex.ifPOS.v1;
 using jalrobex.Middleware.Abstractions;
+using Microsoft.ApplicationInsights;
+using Microsoft.ApplicationInsights.Extensibility;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 
-namespace jalrobex.Middleware.Helper.Log
+// The namespace holds the type named like the package, which a helper below 1.3.1 is created by.
+namespace jalrobex.Middleware.Helper
 {
     public class HelperBootstrapper : IMiddlewareBootstrapper
     {
@@ -58,5 +61,23 @@ namespace jalrobex.Middleware.Helper.Log
         public void StopEnd() => _logger.LogInformation("Helper StopEnd");
 
         public void Message(string jsonMessage) => _logger.LogInformation("Helper message: {0}", jsonMessage);
+    }
+
+    /// <summary>A helper below 1.3.1: each lifecycle call and message is tracked as a trace.</summary>
+    public class Log : baseHelper
+    {
+        private readonly TelemetryClient _telemetryClient = new TelemetryClient(TelemetryConfiguration.Active);
+
+        public override void Init(Dictionary<string, object> configuration) => _telemetryClient.TrackTrace("Helper Init");
+
+        public override void StartBegin() => _telemetryClient.TrackTrace("Helper StartBegin");
+
+        public override void StartEnd() => _telemetryClient.TrackTrace("Helper StartEnd");
+
+        public override void StopBegin() => _telemetryClient.TrackTrace("Helper StopBegin");
+
+        public override void StopEnd() => _telemetryClient.TrackTrace("Helper StopEnd");
+
+        public override void Message(string jsonMessage) => _telemetryClient.TrackTrace("Helper message: " + jsonMessage);
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for a jalrobex middleware queue: echoes, numbers each receipt per queue, signs it through its DE SCU when one is configured, reports it through OnMessage and keeps it as its journal.
+// Stand-in for a jalrobex middleware queue: echoes, numbers each receipt per queue, signs it through its DE SCU when one is configured, reports it through OnMessage and keeps it as its journal; its creation is reported as telemetry.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -10,6 +10,8 @@ using System.Threading.Tasks;
 using jalrobex.ifPOS.v1;
 using jalrobex.ifPOS.v1.de;
 using jalrobex.Middleware.Abstractions;
+using Microsoft.ApplicationInsights;
+using Microsoft.ApplicationInsights.Extensibility;
 
 namespace jalrobex.Middleware.Queue.InMemory
 {
@@ -21,10 +23,16 @@ namespace jalrobex.Middleware.Queue.InMemory
         private readonly IDESSCD _scu;
         private bool _scuClientRegistered;
 
+        /// <summary>A queue below 1.3, created by the launcher with its id and configuration.</summary>
+        public Queue(Guid id, Dictionary<string, object> configuration) : this(id, configuration, null)
+        {
+        }
+
         /// <summary>With "scuurl" in the configuration (rest:// for REST, else SOAP) each receipt is signed by that DE SCU.</summary>
-        public Queue(Guid id, Dictionary<string, object> configuration, IClientFactory<IDESSCD> scuClientFactory = null)
+        public Queue(Guid id, Dictionary<string, object> configuration, IClientFactory<IDESSCD> scuClientFactory)
         {
             _id = id;
+            new TelemetryClient(TelemetryConfiguration.Active).TrackEvent("QueueCreated");
             _onMessage = configuration != null && configuration.TryGetValue("OnMessage", out var onMessage) ? onMessage as Action<string> : null;
             if (scuClientFactory != null && configuration.TryGetValue("scuurl", out var scuUrl))
             {

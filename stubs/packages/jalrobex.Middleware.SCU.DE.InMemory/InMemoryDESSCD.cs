@@ -26,6 +26,11 @@ namespace jalrobex.Middleware.SCU.DE.InMemory
         private long _transactionCounter;
         private long _signatureCounter;
 
+        /// <summary>A device of a package below 1.3.1, created by the launcher with its configuration.</summary>
+        public InMemoryDESSCD(Dictionary<string, object> configuration) : this()
+        {
+        }
+
         public InMemoryDESSCD()
         {
             var publicKey = _key.ExportParameters(false).Modulus;
