@@ -34,6 +34,10 @@ namespace jalrobex.service.launcher
         /// <summary>Throws when no cash box configuration is found.</summary>
         public void Start()
         {
+            if (!Configuration.SSLValidation)
+            {
+                ConnectionHelpers.DisableSSLValidation();
+            }
             var configuration = new Configuration();
             InstallPackages(configuration);
 
