@@ -92,7 +92,8 @@ namespace jalrobex.Exports.Tests
         public async Task References_GetTheZNumbersOfTheirSourceAndTargetClosings()
         {
             var earlier = Receipt(1, 1, "ft1#");
-            _closings.Add(new DailyClosing { ZNumber = 3, DailyClosingMoment = new DateTime(2026, 12, 1, 2, 0, 0) });
+            _closings.Add(new DailyClosing { ZNumber = 3, DailyClosingMoment = new DateTime(2026, 12, 1, 1, 30, 0) });
+            var unclosed = Receipt(2, 1, "ft2#");
             var sameDay = Receipt(3, 1, "ft3#");
             var voided = Receipt(4, 0x40001, "ft4#");
             var returned = Receipt(5, 1, "ft5#");
@@ -100,14 +101,15 @@ namespace jalrobex.Exports.Tests
             var later = Receipt(7, 1, "ft7#");
             _references.Add(new ReceiptReferencesGroupedData { TargetQueueItemId = voided, SourceQueueItemId = sameDay, SourceReceiptIdentification = "ft3#", TargetReceiptIdentification = "ft4#" });
             _references.Add(new ReceiptReferencesGroupedData { TargetQueueItemId = returned, SourceQueueItemId = earlier, SourceReceiptIdentification = "ft1#", TargetReceiptIdentification = "ft5#" });
+            _references.Add(new ReceiptReferencesGroupedData { TargetQueueItemId = returned, SourceQueueItemId = unclosed, SourceReceiptIdentification = "ft2#", TargetReceiptIdentification = "ft5#" });
             _references.Add(new ReceiptReferencesGroupedData { TargetQueueItemId = later, SourceQueueItemId = sameDay, SourceReceiptIdentification = "ft3#", TargetReceiptIdentification = "ft7#" });
 
             var references = (await Split(3, 10)).Single().receiptReferences;
 
-            Assert.Equal(new long?[] { 7, 3 }, references.Select(r => r.SourceZNumber));
+            Assert.Equal(new long?[] { 7, 3, null }, references.Select(r => r.SourceZNumber));
             Assert.All(references, r => Assert.Equal(7, r.TargetZNumber));
             var rows = new BonReferenzFactory(new DSFinVKParameters { CashboxIdentification = "K1" }).Create(references).ToList();
-            Assert.Equal(new[] { "ft4#>ft3#@7", "ft5#>ft1#@3" }, rows.Select(r => $"{r.BON_ID}>{r.REF_BON_ID}@{r.REF_Z_NR}"));
+            Assert.Equal(new[] { "ft4#>ft3#@7", "ft5#>ft1#@3", "ft5#>ft2#@" }, rows.Select(r => $"{r.BON_ID}>{r.REF_BON_ID}@{r.REF_Z_NR}"));
         }
 
         [Fact]

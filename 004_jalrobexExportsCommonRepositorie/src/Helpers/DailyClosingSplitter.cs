@@ -51,7 +51,7 @@ namespace jalrobex.Exports.Common.Helpers
             var knownClosings = _dailyClosingRepository?.GetEnumerable().ToList() ?? new List<DailyClosing>();
             var closingOfQueueItem = new Dictionary<Guid, DailyClosing>();
             var metReceipts = new HashSet<string>();
-            var tseData = new TseData { PublicKeyBase64 = _tseData?.PublicKeyBase64, SignAlgorithm = _tseData?.SignAlgorithm, TimeFormat = _tseData?.TimeFormat };
+            var tseData = _tseData ?? new TseData();
             long zNumber = firstZNumber;
             var receiptEntries = new List<ReceiptEntry>();
 
@@ -81,7 +81,6 @@ namespace jalrobex.Exports.Common.Helpers
                 {
                     var dailyClosing = new DailyClosing { ftQueueItemId = queueItem.ftQueueItemId, ZNumber = zNumber, DailyClosingMoment = queueItem.cbReceiptMoment };
                     receiptEntries.ForEach(x => closingOfQueueItem[x.QueueItem.ftQueueItemId] = dailyClosing);
-                    knownClosings.Add(dailyClosing);
                     _dailyClosingRepository?.InsertOrUpdate(dailyClosing);
 
                     var receiptReferences = GetReferences(receiptEntries, references, dailyClosing, closingOfQueueItem, knownClosings, queueItems);
