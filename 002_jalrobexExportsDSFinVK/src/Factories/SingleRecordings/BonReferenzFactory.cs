@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.Immutable;
 using jalrobex.Exports.Common.Helpers;
 using jalrobex.Exports.Common.Models;
 using jalrobex.Exports.DSFinVK.Extensions;
