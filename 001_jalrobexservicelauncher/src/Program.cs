@@ -20,7 +20,7 @@ namespace jalrobex.service.launcher
         public static int Main(string[] args)
         {
             // The proxy last: it is stored encrypted with the access token.
-            foreach (var arg in args.OrderBy(a => a.StartsWith("-proxy=")))
+            foreach (var arg in args.OrderBy(a => a.StartsWith("-proxy=", StringComparison.OrdinalIgnoreCase)))
             {
                 var separator = arg.IndexOf('=');
                 if (arg.StartsWith("-") && separator > 1)
@@ -72,6 +72,7 @@ namespace jalrobex.service.launcher
             stop.WaitOne();
             logger.LogInformation("Stopping");
             service.Stop();
+            services.FlushAppInsightsLogging(Configuration.UseOffline);
             return 0;
         }
 

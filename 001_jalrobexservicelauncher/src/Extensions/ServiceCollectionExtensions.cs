@@ -6,7 +6,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Serilog;
-using Serilog.Events;
+using Serilog.Extensions.Logging;
 
 namespace jalrobex.service.launcher.Extensions
 {
@@ -22,7 +22,7 @@ namespace jalrobex.service.launcher.Extensions
         public static IServiceCollection AddAppInsightsLogging(this IServiceCollection services, string instrumentationKey, string package, string version, Guid cashBoxId, string serviceFolder, LogLevel verbosity, bool useOffline, string logFile, bool telemetryOptOut)
         {
             Log.Logger = new LoggerConfiguration()
-                .MinimumLevel.Is(ToSerilogLevel(verbosity))
+                .MinimumLevel.Is(LevelConvert.ToSerilogLevel(verbosity))
                 .Enrich.WithProperty("Package", package ?? "jalrobex.service.launcher")
                 .Enrich.WithProperty("Version", version)
                 .Enrich.WithProperty("CashBoxId", cashBoxId)
@@ -52,19 +52,6 @@ namespace jalrobex.service.launcher.Extensions
             if (!useOffline)
             {
                 new TelemetryClient(services.BuildServiceProvider().GetRequiredService<IOptions<TelemetryConfiguration>>().Value).Flush();
-            }
-        }
-
-        private static LogEventLevel ToSerilogLevel(LogLevel level)
-        {
-            switch (level)
-            {
-                case LogLevel.Trace: return LogEventLevel.Verbose;
-                case LogLevel.Debug: return LogEventLevel.Debug;
-                case LogLevel.Information: return LogEventLevel.Information;
-                case LogLevel.Warning: return LogEventLevel.Warning;
-                case LogLevel.Error: return LogEventLevel.Error;
-                default: return LogEventLevel.Fatal;
             }
         }
     }

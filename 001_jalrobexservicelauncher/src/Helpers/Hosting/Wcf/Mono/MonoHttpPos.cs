@@ -18,10 +18,6 @@ namespace jalrobex.service.launcher.Helpers.Hosting.Wcf.Mono
         public MonoHttpPos(HttpPosClientOptions options)
         {
             _httpClient = new HttpClient { BaseAddress = new Uri(options.Url.ToString().TrimEnd('/') + "/") };
-            if (options.RetryPolicyOptions != null && options.RetryPolicyOptions.ClientTimeout > TimeSpan.Zero)
-            {
-                _httpClient.Timeout = options.RetryPolicyOptions.ClientTimeout;
-            }
         }
 
         public Task<EchoResponse> EchoAsync(EchoRequest message) => PostAsync<EchoResponse>("v1/Echo", message);
