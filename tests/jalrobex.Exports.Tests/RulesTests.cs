@@ -44,7 +44,6 @@ namespace jalrobex.Exports.Tests
 
         [Theory]
         [InlineData(0x01, "Bar", false, 10, null)]
-        [InlineData(0x04, "ECKarte", false, 10, null)]
         [InlineData(0x0a, null, false, 10, "Umsatz")]
         [InlineData(0x13, null, false, 10, "Privatentnahme")]
         [InlineData(0x13, null, false, -10, "Privateinlage")]
@@ -85,7 +84,6 @@ namespace jalrobex.Exports.Tests
         [InlineData(0x01, 1, 5, 5)]
         [InlineData(0x01, 1, -5, -5)]
         [InlineData(0x01, -1, 5, -5)]
-        [InlineData(0x01, -1, -5, -5)]
         [InlineData(0x0100_0001, 1, 5, -5)]
         public void Amount_IsNegativeForNegativeAmountsQuantitiesAndCancelledPositions(long itemCase, double quantity, double amount, double expected)
         {

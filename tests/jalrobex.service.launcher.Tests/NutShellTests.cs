@@ -191,7 +191,9 @@ namespace jalrobex.service.launcher.Tests
             SetDomainData("jalrobex.Middleware.Queue.InMemory");
             var factory = new DESSCDClientFactory();
             var configuration = new ClientConfiguration { Url = "rest://127.0.0.1:18516/scu", UrlType = "rest", RetryCount = 0 };
+            var refused = Stopwatch.StartNew();
             await Assert.ThrowsAsync<HttpRequestException>(() => factory.CreateClient(configuration).EchoAsync(new ScuDeEchoRequest { Message = "Hello" }));
+            Assert.True(refused.Elapsed < TimeSpan.FromSeconds(5));
 
             // Refused at first, answered by the retry once the SCU is up.
             configuration.RetryCount = 1;
