@@ -127,7 +127,7 @@ namespace jalrobex.service.launcher
         private static AppDomain CreateDomain(PackageConfiguration package)
         {
             var assemblyList = Path.Combine(Configuration.BaseBinPath, PackageDownloader.Assemblies_Filename);
-            var assemblyFiles = File.Exists(assemblyList) ? File.ReadAllLines(assemblyList).Select(a => Path.Combine(Configuration.BaseBinPath, a)).ToArray() : new string[0];
+            var assemblyFiles = File.Exists(assemblyList) ? File.ReadAllLines(assemblyList).Select(a => Path.GetFullPath(Path.Combine(Configuration.BaseBinPath, a))).ToArray() : new string[0];
 
             var domain = AppDomain.CreateDomain($"{package.Package} {package.Id}", null, AppDomain.CurrentDomain.SetupInformation);
             domain.SetData("Package", package.Package);

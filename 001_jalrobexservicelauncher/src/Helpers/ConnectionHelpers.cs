@@ -9,7 +9,7 @@ namespace jalrobex.service.launcher.Helpers
     {
         internal static void DisableSSLValidation()
         {
-            ServicePointManager.ServerCertificateValidationCallback += (s, certificate, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None;
+            ServicePointManager.ServerCertificateValidationCallback += (s, certificate, chain, sslPolicyErrors) => true;
         }
 
         internal static void SetupProxy()
