@@ -56,6 +56,7 @@ namespace jalrobex.Exports.DSFinVK
                 catch (Exception e)
                 {
                     _logger.LogCritical(e, "An error occured while generating the DSFinV-K export.");
+                    throw;
                 }
             }
         }

@@ -49,6 +49,15 @@ namespace jalrobex.Exports.Tests
             Assert.Equal("ecdsa-plain-SHA256", Rows(day2, "tse.csv").Single()[5]);
         }
 
+        [Fact]
+        public async Task FailingDailyClosing_FailsTheExport()
+        {
+            var target = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(target);
+            File.WriteAllText(Path.Combine(target, "2026-12-14_00001"), "a file where the folder goes");
+            await Assert.ThrowsAsync<IOException>(() => ExampleExport.RunAsync(Sample, target, NullLogger.Instance));
+        }
+
         private static string[][] Rows(string folder, string file) =>
             File.ReadAllLines(Path.Combine(folder, file)).Skip(1).Select(x => x.Split(';')).ToArray();
     }

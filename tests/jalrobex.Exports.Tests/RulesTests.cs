@@ -70,8 +70,8 @@ namespace jalrobex.Exports.Tests
         [InlineData(0x0007, false, "AVSonstige", "SonstigerVorgang")]
         [InlineData(0x0009, true, "Beleg", "")]
         [InlineData(0x0009, false, "AVBestellung", "")]
-        [InlineData(0x0010, true, "AVBestellung", "Kassenbeleg-V1")]
-        [InlineData(0x0010, false, "AVSonstige", "Bestellung-V1")]
+        [InlineData(0x0010, true, "Beleg", "Kassenbeleg-V1")]
+        [InlineData(0x0010, false, "AVBestellung", "Bestellung-V1")]
         [InlineData(0x0016, false, "AVBelegstorno", "Kassenbeleg-V1")]
         public void BonAndProcessType_FollowTheReceiptCase(long receiptCase, bool withPayItems, string bonType, string processType)
         {

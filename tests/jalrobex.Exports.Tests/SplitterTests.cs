@@ -127,5 +127,17 @@ namespace jalrobex.Exports.Tests
 
             Assert.Equal("ExterneRechnung R-77 12", $"{row.REF_TYP} {row.REF_BON_ID} {row.REF_Z_NR}");
         }
+
+        [Fact]
+        public void ZeroReceipt_MergedLastSignatureBlock_IsSplitAtTheProcessType()
+        {
+            SignaturItem S(long type, string data) => new SignaturItem { ftSignatureType = 0x4445000000000000 | type, Data = data };
+            var signatures = new[] { "1", "2" }.SelectMany(n => new[] { S(0x10, n), S(0x11, n), S(0x12, "2026-12-01T10:00:00.000Z"), S(0x13, "2026-12-01T10:00:01.000Z"), S(0x16, "sig" + n), S(0x14, "Kassenbeleg-V1") });
+            var entry = new ReceiptEntry { ReceiptRequest = new ReceiptRequest { ftReceiptCase = 0x4445000000000002 }, ReceiptResponse = new ReceiptResponse { ftSignatures = signatures.Append(S(0x1E, "key")).ToArray() } };
+
+            var row = new TseTransaktionFactory(new DSFinVKParameters()).Create(entry, 1, DateTime.UtcNow).Single();
+
+            Assert.Equal("1 sig1", $"{row.TSE_TANR} {row.TSE_TA_SIG}");
+        }
     }
 }

@@ -68,10 +68,10 @@ namespace jalrobex.Exports.DSFinVK.Extensions
                     return Constants.DSFinVKConstants.BonTypes.OtherActionTransfer;
 
                 case 0x0010:
-                    // This inverts 0x0009: here having pay items gives OtherActionOrder, and
-                    // having none gives OtherActionElse.
+                    // As for 0x0009: with any pay item this is a Receipt, without pay items only
+                    // an order.
                     return request.cbPayItems != null && request.cbPayItems.Any() ?
-                        Constants.DSFinVKConstants.BonTypes.OtherActionOrder : Constants.DSFinVKConstants.BonTypes.OtherActionElse;
+                        Constants.DSFinVKConstants.BonTypes.Receipt : Constants.DSFinVKConstants.BonTypes.OtherActionOrder;
 
                 case 0x0011:
                     return Constants.DSFinVKConstants.BonTypes.Receipt;

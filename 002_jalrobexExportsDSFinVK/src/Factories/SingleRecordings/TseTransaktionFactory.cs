@@ -59,7 +59,7 @@ namespace jalrobex.Exports.DSFinVK.Factories.SingleRecordings
                 signatureSplittedBlocks = SplitSignatureBlocks(response.ftSignatures, SignatureTypesDE.PublicKey);
                 if (signatureSplittedBlocks.Last().Count(x => x.ftSignatureType == (long) SignatureTypesDE.ProcessType) > 1)
                 {
-                    var lastSplitBlock = SplitSignatureBlocks(signatureSplittedBlocks.Last().ToArray(), SignatureTypesDE.PublicKey).First();
+                    var lastSplitBlock = SplitSignatureBlocks(signatureSplittedBlocks.Last().ToArray(), SignatureTypesDE.ProcessType).First();
                     signatureSplittedBlocks = signatureSplittedBlocks.Take(signatureSplittedBlocks.Count() - 1).Concat(new List<List<SignaturItem>> { lastSplitBlock });
                 }
             }

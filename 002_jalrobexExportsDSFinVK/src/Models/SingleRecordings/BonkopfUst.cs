@@ -10,7 +10,7 @@ namespace jalrobex.Exports.DSFinVK.Models.SingleRecordings
         /// <summary>
         /// Primärschlüssel, der den Kassenbeleg eindeutig identifiziert.
         /// </summary>
-        [MaxLength(50)]
+        [MaxLength(40)]
         [Index(3)]
         [TypeConverter(typeof(StringLengthConverter))]
         public string BON_ID { get; set; }
