@@ -44,7 +44,7 @@ namespace jalrobex.service.launcher
                 // The processor chain only takes effect once Build is called after Use, so these
                 // two steps must stay in this order.
                 TelemetryConfiguration.Active.TelemetryProcessorChainBuilder.Use((next) => {
-                    return new AppInsightsTelemetryProcessor(logger, AppDomainSettings.Sandbox);
+                    return new AppInsightsTelemetryProcessor(logger, AppDomainSettings.Sandbox, next);
                 });
                 TelemetryConfiguration.Active.TelemetryProcessorChainBuilder.Build();
 
@@ -176,17 +176,19 @@ namespace jalrobex.service.launcher
     }
 
     /// <summary>
-    /// Mirrors telemetry into the local log.
+    /// Mirrors telemetry into the local log, then hands it on to the next processor.
     /// </summary>
     public class AppInsightsTelemetryProcessor : ITelemetryProcessor
     {
         private readonly ILogger _logger;
         private bool _sandbox;
+        private readonly ITelemetryProcessor _next;
 
-        public AppInsightsTelemetryProcessor(ILogger<ftService> logger, bool sandbox)
+        public AppInsightsTelemetryProcessor(ILogger<ftService> logger, bool sandbox, ITelemetryProcessor next)
         {
             _logger = logger;
             _sandbox = sandbox;
+            _next = next;
         }
 
         public void Process(Microsoft.ApplicationInsights.Channel.ITelemetry item)
@@ -200,8 +202,9 @@ namespace jalrobex.service.launcher
             }
             catch (Exception e)
             {
-                _logger.LogError("Error when trying to queue processing telemetry", e);
+                _logger.LogError(e, "Error when trying to queue processing telemetry");
             }
+            _next.Process(item);
         }
 
         private void Work(object item)

@@ -116,8 +116,9 @@ namespace jalrobex.service.launcher
                         {
                             _CashBoxId = Guid.Parse(_ExeConfig.AppSettings.Settings[_CashBoxIdKey].Value);
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            Log.Logger.Error(ex, "{0}", ex.Message);
                         }
                     }
                 }
@@ -274,10 +275,10 @@ namespace jalrobex.service.launcher
                             var dSecurity = dInfo.GetAccessControl();
                             var sid = new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null);
                             dSecurity.ModifyAccessRule(AccessControlModification.Reset,
-                                new FileSystemAccessRule(sid, FileSystemRights.FullControl, AccessControlType.Allow)
+                                new FileSystemAccessRule(sid, FileSystemRights.ReadAndExecute, AccessControlType.Allow)
                                 , out var _);
                             dSecurity.ModifyAccessRule(AccessControlModification.Reset,
-                                new FileSystemAccessRule(sid, FileSystemRights.FullControl, InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit, PropagationFlags.InheritOnly, AccessControlType.Allow)
+                                new FileSystemAccessRule(sid, FileSystemRights.ReadAndExecute, InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit, PropagationFlags.InheritOnly, AccessControlType.Allow)
                                 , out var _);
                             dInfo.SetAccessControl(dSecurity);
                         }
@@ -581,7 +582,11 @@ namespace jalrobex.service.launcher
             }
             set
             {
-                if (value > 0 && _ExeConfig.AppSettings.Settings.AllKeys.Contains(_ConnectionTimeoutKey))
+                if (value <= 0)
+                {
+                    return;
+                }
+                if (_ExeConfig.AppSettings.Settings.AllKeys.Contains(_ConnectionTimeoutKey))
                 {
                     _ExeConfig.AppSettings.Settings[_ConnectionTimeoutKey].Value = value.ToString();
                 }
@@ -611,7 +616,11 @@ namespace jalrobex.service.launcher
             }
             set
             {
-                if (value > 0 && _ExeConfig.AppSettings.Settings.AllKeys.Contains(_ConnectionRetryKey))
+                if (value <= 0)
+                {
+                    return;
+                }
+                if (_ExeConfig.AppSettings.Settings.AllKeys.Contains(_ConnectionRetryKey))
                 {
                     _ExeConfig.AppSettings.Settings[_ConnectionRetryKey].Value = value.ToString();
                 }
@@ -640,7 +649,11 @@ namespace jalrobex.service.launcher
             }
             set
             {
-                if (value > 0 && _ExeConfig.AppSettings.Settings.AllKeys.Contains(_ScuTimeoutKey))
+                if (value <= 0)
+                {
+                    return;
+                }
+                if (_ExeConfig.AppSettings.Settings.AllKeys.Contains(_ScuTimeoutKey))
                 {
                     _ExeConfig.AppSettings.Settings[_ScuTimeoutKey].Value = value.ToString();
                 }

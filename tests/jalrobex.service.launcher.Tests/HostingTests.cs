@@ -1,12 +1,17 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.ServiceModel;
 using System.Threading.Tasks;
 using jalrobex.Middleware.Queue.InMemory;
 using jalrobex.service.launcher.Helpers;
 using jalrobex.service.launcher.Helpers.Hosting.Wcf.Mono;
 using jalrobex.storage.serialization.V0;
+using Microsoft.ApplicationInsights.Channel;
+using Microsoft.ApplicationInsights.DataContracts;
+using Microsoft.ApplicationInsights.Extensibility;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Options;
 using Xunit;
 
 namespace jalrobex.service.launcher.Tests
@@ -45,5 +50,35 @@ namespace jalrobex.service.launcher.Tests
                 hosts.ForEach(host => host.Close());
             }
         }
+
+        [Fact]
+        public async Task EachRestCallIsTrackedOnce()
+        {
+            var channel = new RecordingChannel();
+            var services = new ServiceCollection().AddLogging().AddSingleton(Options.Create(new TelemetryConfiguration("key", channel)));
+            var configuration = new PackageConfiguration { Id = Guid.NewGuid(), Url = new[] { "rest://localhost:18414/queue" } };
+            var hosts = HostingHelper.SetupServiceForObject(configuration, new Queue(configuration.Id, new Dictionary<string, object>()), services);
+            try
+            {
+                var pos = new MonoHttpPos(new Middleware.Interface.Client.Http.HttpPosClientOptions { Url = new Uri("http://localhost:18414/queue") });
+                await pos.EchoAsync(new ifPOS.v1.EchoRequest { Message = "Hello" });
+                Assert.Single(channel.Items.OfType<RequestTelemetry>());
+            }
+            finally
+            {
+                hosts.ForEach(host => host.Close());
+            }
+        }
+    }
+
+    /// <summary>Keeps what reaches the telemetry channel.</summary>
+    internal class RecordingChannel : ITelemetryChannel
+    {
+        public List<ITelemetry> Items { get; } = new List<ITelemetry>();
+        public bool? DeveloperMode { get; set; }
+        public string EndpointAddress { get; set; }
+        public void Send(ITelemetry item) { lock (Items) { Items.Add(item); } }
+        public void Flush() { }
+        public void Dispose() { }
     }
 }

@@ -83,6 +83,8 @@ namespace jalrobex.service.launcher.Tests
         {
             var logFile = SetDomainData("jalrobex.Middleware.Helper.Log");
             AppDomain.CurrentDomain.SetData("TelemetryOptOut", false);
+            var channel = new RecordingChannel();
+            Microsoft.ApplicationInsights.Extensibility.TelemetryConfiguration.Active.TelemetryChannel = channel;
             var helper = new HelperNutShell();
             helper.Start(AppDomain.CurrentDomain, new PackageConfiguration { Id = Guid.NewGuid(), Package = "jalrobex.Middleware.Helper.Log", Version = "1.3.0" });
             helper.StartEnd();
@@ -91,6 +93,32 @@ namespace jalrobex.service.launcher.Tests
             helper.Stop();
 
             Assert.Equal(new[] { "Helper Init", "Helper StartBegin", "Helper StartEnd", "Helper message: {\"ftQueueRow\":1}", "Helper StopBegin", "Helper StopEnd" }, HelperCalls(logFile));
+            Assert.NotEmpty(channel.Items);
+        }
+
+        [Fact]
+        public void StopDisposesADisposableQueue()
+        {
+            SetDomainData("jalrobex.service.launcher.Tests");
+            AppDomain.CurrentDomain.SetData("AssemblyFiles", new[] { typeof(DisposableQueueBootstrapper).Assembly.Location });
+            var nutShell = new QueueNutShell();
+            nutShell.Start(JsonConvert.SerializeObject(new PackageConfiguration { Id = Guid.NewGuid(), Package = "jalrobex.service.launcher.Tests", Version = "1.3.5", Url = new string[0] }));
+            nutShell.Stop();
+
+            Assert.Equal(true, AppDomain.CurrentDomain.GetData("QueueDisposed"));
+        }
+
+        public class DisposableQueueBootstrapper : IMiddlewareBootstrapper
+        {
+            public Guid Id { get; set; }
+            public Dictionary<string, object> Configuration { get; set; }
+            public void ConfigureServices(IServiceCollection services) => services.AddSingleton<jalrobex.ifPOS.v1.IPOS>(new DisposableQueue(Id, Configuration));
+        }
+
+        public class DisposableQueue : Queue, IDisposable
+        {
+            public DisposableQueue(Guid id, Dictionary<string, object> configuration) : base(id, configuration) { }
+            public void Dispose() => AppDomain.CurrentDomain.SetData("QueueDisposed", true);
         }
 
         [Theory]

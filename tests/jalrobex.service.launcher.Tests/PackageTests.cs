@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using jalrobex.Middleware.Abstractions;
 using jalrobex.service.launcher.Helpers;
 using jalrobex.service.launcher.PackageDownload;
@@ -26,6 +27,28 @@ namespace jalrobex.service.launcher.Tests
             var picked = downloader.GetClosestSupportedAssemblyReferences(references).Single();
 
             Assert.Equal($"lib/{expected}/a.dll", picked.Path.Replace('\\', '/'));
+        }
+
+        [Fact]
+        public void AnOlderPackageWithAnAssemblyDirectlyUnderLibInstalls()
+        {
+            var feed = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "feed-" + Guid.NewGuid())).FullName;
+            var builder = new PackageBuilder { Id = "Older", Version = SemanticVersion.Parse("1.2.0"), Description = "Older" };
+            builder.Authors.Add("tests");
+            var dll = typeof(PackageTests).Assembly.Location;
+            builder.Files.Add(new PhysicalPackageFile { SourcePath = dll, TargetPath = "lib/a.dll" });
+            builder.Files.Add(new PhysicalPackageFile { SourcePath = dll, TargetPath = "lib/net40/b.dll" });
+            using (var stream = File.Create(Path.Combine(feed, "Older.1.2.0.nupkg")))
+            {
+                builder.Save(stream);
+            }
+            var folder = Path.Combine(feed, "installed");
+            // The install reads the launcher's exe.config.
+            typeof(Configuration).GetField("_entryAssembly", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, typeof(Configuration).Assembly);
+            var downloader = new PackageDownloader(NullLogger<PackageDownloader>.Instance, feed, "http://localhost:18999/", false);
+
+            Assert.True(downloader.TryDownload("Older", "1.2.0", folder, useOffline: true));
+            Assert.Equal(new[] { Path.Combine("Older.1.2.0", "lib", "net40", "b.dll") }, File.ReadAllLines(Path.Combine(folder, PackageDownloader.Assemblies_Filename)));
         }
 
         [Fact]

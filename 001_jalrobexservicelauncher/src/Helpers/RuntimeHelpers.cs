@@ -28,7 +28,7 @@ namespace jalrobex.service.launcher.Helpers
                     RedirectStandardError = true,
                 };
 
-                var process = Process.Start(psi);
+                using var process = Process.Start(psi);
                 string output = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
 

@@ -37,7 +37,7 @@ namespace jalrobex.service.launcher.NutShell
                 }
                 catch (Exception ex)
                 {
-                    (_logger ?? Logger)?.LogError("Error in OnMessage", ex);
+                    (_logger ?? Logger)?.LogError(ex, "Error in OnMessage");
                 }
             }), Message);
         }

@@ -40,6 +40,10 @@ namespace jalrobex.service.launcher.NutShell
 
                 var instance = GetPosInstance(messageObject);
                 _nutShells.AddRange(HostingHelper.SetupServiceForObject(messageObject, instance, _serviceCollection));
+                if (instance is IDisposable disposable)
+                {
+                    _nutShells.Add(disposable);
+                }
             }
             catch (AggregateException aggregateException)
             {

@@ -86,7 +86,7 @@ namespace jalrobex.service.launcher.PackageDownload
                 var packageInstalled = false;
                 packageManager.PackageInstalled += (sender, e) =>
                 {
-                    assemblies.AddRange(e.Package.AssemblyReferences.Where(a => a.TargetFramework.Version.Major == 4 && a.TargetFramework.Version.Minor == 0).Select(a => Path.Combine($"{e.Package.Id}.{e.Package.Version}", a.Path)).Distinct());
+                    assemblies.AddRange(e.Package.AssemblyReferences.Where(a => a.TargetFramework?.Version.Major == 4 && a.TargetFramework.Version.Minor == 0).Select(a => Path.Combine($"{e.Package.Id}.{e.Package.Version}", a.Path)).Distinct());
                     packageInstalled = true;
                 };
                 packageManager.InstallPackage(packageId, SemanticVersion.Parse(packageVersion), false, Configuration.Sandbox);
@@ -158,7 +158,7 @@ namespace jalrobex.service.launcher.PackageDownload
                 if (!useOffline && packageRepository.Source != Nuget_Feed_Url)
                 {
                     _logger.LogInformation("Looking for package {0} (Version: {1}) from {2}.", packageId, packageVersion, _nugetFeed.Source);
-                    return TryDownload(packageId, packageVersion, packageFolder, _nugetFeed, useOffline: false);
+                    return TryDownload1_3Package(packageId, packageVersion, packageFolder, _nugetFeed, useOffline: false);
                 }
             }
             return false;

@@ -95,6 +95,16 @@ namespace jalrobex.service.launcher.Helpers.Hosting.Wcf.Logging
             var buffer = reply.CreateBufferedCopy(int.MaxValue);
             try
             {
+                // No entry exists when AfterReceiveRequest threw before storing one, so tracking
+                // is skipped for that call. It comes first so a failure to log the reply can't
+                // leave the operation open.
+                if (_operations.TryRemove((Guid) correlationState, out var originalRequest))
+                {
+                    // The stop comes before tracking so the duration spans receive to reply.
+                    originalRequest.Telemetry.Stop();
+                    // Disposing the holder tracks the request.
+                    originalRequest.Dispose();
+                }
                 var body = reply.IsEmpty ? null : GetBody(buffer);
                 var operation = GetMethodParameters(body);
                 var message = $"{{Protocol}} Response | Method name: {{MethodName}} | Request url: {{RequestUrl}}";
@@ -106,15 +116,6 @@ namespace jalrobex.service.launcher.Helpers.Hosting.Wcf.Logging
                 else
                 {
                     _logger.LogDebug(message, _protocolName, operation.Name, operation.Url);
-                }
-                // No entry exists when AfterReceiveRequest threw before storing one, so tracking
-                // is skipped for that call.
-                if (_operations.TryRemove((Guid) correlationState, out var originalRequest))
-                {
-                    // The stop comes before tracking so the duration spans receive to reply.
-                    originalRequest.Telemetry.Stop();
-                    _telemetryClient.TrackRequest(originalRequest.Telemetry);
-                    originalRequest.Dispose();
                 }
             }
             catch (Exception)
