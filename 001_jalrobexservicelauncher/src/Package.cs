@@ -82,7 +82,7 @@ namespace jalrobex.service.launcher
                 bool packageInstalled = false;
                 packageManager.PackageInstalled += (object sender, PackageOperationEventArgs e) =>
                 {
-                    assemblies.AddRange(e.Package.AssemblyReferences.Where(a => a.TargetFramework.Version.Major == 4 && a.TargetFramework.Version.Minor == 0).Select(a => Path.Combine(String.Format("{0}.{1}", e.Package.Id, e.Package.Version), a.Path)).Distinct<string>());
+                    assemblies.AddRange(e.Package.AssemblyReferences.Where(a => a.TargetFramework?.Version.Major == 4 && a.TargetFramework.Version.Minor == 0).Select(a => Path.Combine(String.Format("{0}.{1}", e.Package.Id, e.Package.Version), a.Path)).Distinct<string>());
                     packageInstalled = true;
                 };
                 packageManager.InstallPackage(packageId, SemanticVersion.Parse(packageVersion), false, Configuration.Sandbox);
