@@ -5,8 +5,8 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 configuration=${1:-stubs/samples/configuration.json}
-bin=001_jalrobexservicelauncher/bin/Debug/net48
-dotnet build 001_jalrobexservicelauncher/jalrobex.service.launcher.csproj -v q -nologo
+bin=jalrobex.service.launcher/bin/Debug/net48
+dotnet build jalrobex.service.launcher/jalrobex.service.launcher.csproj -v q -nologo
 for project in stubs/jalrobex.ifPOS stubs/jalrobex.Middleware.Abstractions stubs/packages/*/; do
     dotnet pack "$project" -v q -nologo -o "$bin/packages"
 done

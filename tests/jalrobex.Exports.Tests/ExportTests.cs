@@ -11,7 +11,7 @@ namespace jalrobex.Exports.Tests
 {
     public class ExportTests
     {
-        private static string Sample => Path.Combine(AppContext.BaseDirectory, "../../../../../002_jalrobexExportsDSFinVK/example/sample.json");
+        private static string Sample => Path.Combine(AppContext.BaseDirectory, "../../../../../jalrobex.Exports.DSFinVK/example/sample.json");
 
         [Fact]
         public async Task SampleDays_AreExportedAsOneCompleteFolderPerDailyClosing()

@@ -1,6 +1,6 @@
 // Example: reads queue items, receipt journal entries and optional master data from one JSON file
 // and writes the DSFinV-K export into the given folder.
-// Usage: dotnet run --project 002_jalrobexExportsDSFinVK/example -- <input.json> <target folder>
+// Usage: dotnet run --project jalrobex.Exports.DSFinVK/example -- <input.json> <target folder>
 using jalrobex.Exports.Common.Models;
 using jalrobex.Exports.Common.Repositories;
 using jalrobex.Exports.DSFinVK;
