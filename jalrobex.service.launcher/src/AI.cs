@@ -213,53 +213,47 @@ namespace jalrobex.service.launcher
             {
                 // Dependencies and requests are logged only when they fail or in sandbox. A null
                 // Success counts as success.
-                if (item is DependencyTelemetry)
+                if (item is DependencyTelemetry dependency)
                 {
-                    var telemetryItem = (DependencyTelemetry)item;
-                    if (!telemetryItem.Success.GetValueOrDefault(true) || _sandbox)
+                    if (!dependency.Success.GetValueOrDefault(true) || _sandbox)
                     {
-                        _logger.LogInformation($"Dependency-{telemetryItem.Name}: {telemetryItem.Target}=>{telemetryItem.ResultCode} ({telemetryItem.Duration.TotalSeconds}s)");
+                        _logger.LogInformation($"Dependency-{dependency.Name}: {dependency.Target}=>{dependency.ResultCode} ({dependency.Duration.TotalSeconds}s)");
                     }
                 }
-                else if (item is EventTelemetry)
+                else if (item is EventTelemetry eventTelemetry)
                 {
-                    var telemetryItem = (EventTelemetry)item;
-                    _logger.LogInformation("Event-" + telemetryItem.Name);
+                    _logger.LogInformation("Event-" + eventTelemetry.Name);
                 }
-                else if (item is ExceptionTelemetry)
+                else if (item is ExceptionTelemetry exception)
                 {
-                    var telemetryItem = (ExceptionTelemetry)item;
-                    _logger.LogError(telemetryItem.Exception, telemetryItem.Exception.Message);
+                    _logger.LogError(exception.Exception, exception.Exception.Message);
                 }
-                else if (item is MetricTelemetry)
+                else if (item is MetricTelemetry metric)
                 {
-                    var telemetryItem = (MetricTelemetry)item;
                     // Metrics are logged only in sandbox. A null Count is treated as 1, and when
                     // Count is above 1, Value is the sum, e.g. Value 12 with Count 4 gives avg 3.
                     if (_sandbox)
                     {
-                        if (telemetryItem.Count.GetValueOrDefault(1) == 1)
+                        if (metric.Count.GetValueOrDefault(1) == 1)
                         {
-                            _logger.LogInformation($"Metric - {telemetryItem.Name}: {telemetryItem.Value}");
+                            _logger.LogInformation($"Metric - {metric.Name}: {metric.Value}");
                         }
                         else
                         {
-                            _logger.LogInformation($"Metric - {telemetryItem.Name}: {telemetryItem.Count.GetValueOrDefault(1)}x sum({telemetryItem.Value}) avg({telemetryItem.Value/telemetryItem.Count.GetValueOrDefault(1)}) min({telemetryItem.Min}) max({telemetryItem.Max})");
+                            _logger.LogInformation($"Metric - {metric.Name}: {metric.Count.GetValueOrDefault(1)}x sum({metric.Value}) avg({metric.Value/metric.Count.GetValueOrDefault(1)}) min({metric.Min}) max({metric.Max})");
                         }
                     }
                 }
-                else if (item is RequestTelemetry)
+                else if (item is RequestTelemetry request)
                 {
-                    var telemetryItem = (RequestTelemetry)item;
-                    if (!telemetryItem.Success.GetValueOrDefault(true) || _sandbox)
+                    if (!request.Success.GetValueOrDefault(true) || _sandbox)
                     {
-                        _logger.LogInformation($"Request-{telemetryItem.Name}: {telemetryItem.Url}=>{telemetryItem.ResponseCode} ({telemetryItem.Duration.TotalSeconds}s)");
+                        _logger.LogInformation($"Request-{request.Name}: {request.Url}=>{request.ResponseCode} ({request.Duration.TotalSeconds}s)");
                     }
                 }
-                else if (item is TraceTelemetry)
+                else if (item is TraceTelemetry trace)
                 {
-                    var telemetryItem = (TraceTelemetry)item;
-                    _logger.LogInformation(telemetryItem.Message);
+                    _logger.LogInformation(trace.Message);
                 }
             }
             catch (Exception exc)

@@ -254,17 +254,8 @@ namespace jalrobex.service.launcher
                     }
                     try
                     {
-                        string windowsLocalApplicationDataPath = "";
-
-                        if (!RuntimeHelpers.IsMono)
-                        {
-                            windowsLocalApplicationDataPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData, Environment.SpecialFolderOption.DoNotVerify); 
-                        }
-                        else
-                        {
-                            windowsLocalApplicationDataPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData, Environment.SpecialFolderOption.DoNotVerify); 
-                        }
-                        _ServiceFolder = Path.Combine(windowsLocalApplicationDataPath, "jalrobex", "service");
+                        var commonApplicationDataPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData, Environment.SpecialFolderOption.DoNotVerify);
+                        _ServiceFolder = Path.Combine(commonApplicationDataPath, "jalrobex", "service");
                         if (!Directory.Exists(_ServiceFolder))
                         {
                             Directory.CreateDirectory(_ServiceFolder);

@@ -5,7 +5,7 @@ namespace jalrobex.service.launcher.Helpers
 {
     public static class AssemblyNameHelper
     {
-        private static readonly Version Version_1_3 = new Version(1, 3);
+        internal static readonly Version Version_1_3 = new Version(1, 3);
 
         public static string GetAssemblyNameByVersion(string version, string package)
         {

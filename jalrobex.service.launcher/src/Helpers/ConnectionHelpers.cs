@@ -16,10 +16,10 @@ namespace jalrobex.service.launcher.Helpers
         {
             // When no proxy is stored, the existing default proxy is left unchanged. A stored
             // value that is not an IWebProxy makes the cast throw.
-            var proxie = (IWebProxy)AppDomain.CurrentDomain.GetData("Proxy");
-            if (proxie != null)
+            var proxy = (IWebProxy)AppDomain.CurrentDomain.GetData("Proxy");
+            if (proxy != null)
             {
-                WebRequest.DefaultWebProxy = proxie;
+                WebRequest.DefaultWebProxy = proxy;
             }
 
         }

@@ -27,12 +27,12 @@ namespace jalrobex.service.launcher.Helpers
             return viaInterfaceName;
         }
 
-        public static Type GetTypeFromPackage(string interfaceName, string package)
+        public static Type GetTypeFromPackage(string typeName, string package)
         {
             var assemblyFiles = AppDomain.CurrentDomain.GetData("AssemblyFiles") as string[];
             var assembly = GetAssembly(package, assemblyFiles);
         
-            return assembly.GetTypes().Where(t => t.Name == interfaceName).FirstOrDefault();
+            return assembly.GetTypes().Where(t => t.Name == typeName).FirstOrDefault();
         }
 
 

@@ -11,8 +11,8 @@ namespace jalrobex.service.launcher.NutShell
     public class HelperNutShell : NutShell
     {
         private Guid _id;
-        private Ihelper _nutShell;
-        private IHelper _nutShell_1_3_1;
+        private Ihelper _helper;
+        private IHelper _helper_1_3_1;
         private IServiceCollection _serviceCollection;
 
         public HelperNutShell()
@@ -34,10 +34,10 @@ namespace jalrobex.service.launcher.NutShell
                 {
                     AI.Setup(_serviceCollection.BuildServiceProvider().GetRequiredService<ILogger<ftService>>());
                     var dllName = AssemblyNameHelper.GetAssemblyNameByVersion(configuration.Version, configuration.Package);
-                    var nutShell = (baseHelper) appDomain.CreateInstanceAndUnwrap(dllName, configuration.Package);
-                    _nutShell = nutShell;
-                    nutShell.Init(configuration.Configuration);
-                    nutShell.StartBegin();
+                    var helper = (baseHelper) appDomain.CreateInstanceAndUnwrap(dllName, configuration.Package);
+                    _helper = helper;
+                    helper.Init(configuration.Configuration);
+                    helper.StartBegin();
                 }
                 else
                 {
@@ -47,9 +47,9 @@ namespace jalrobex.service.launcher.NutShell
                     middlewareBootstrapper.Id = configuration.Id;
                     middlewareBootstrapper.Configuration = configuration.Configuration;
                     middlewareBootstrapper.ConfigureServices(_serviceCollection);
-                    var helperClass = _serviceCollection.BuildServiceProvider().GetRequiredService<IHelper>();
-                    helperClass.StartBegin();
-                    _nutShell_1_3_1 = helperClass;
+                    var helper = _serviceCollection.BuildServiceProvider().GetRequiredService<IHelper>();
+                    helper.StartBegin();
+                    _helper_1_3_1 = helper;
                 }
             }
             catch (AggregateException aggregateException)
@@ -66,31 +66,31 @@ namespace jalrobex.service.launcher.NutShell
 
         public void SendMessage(string jsonMessage)
         {
-            _nutShell?.Message(jsonMessage);
-            _nutShell_1_3_1?.Message(jsonMessage);
+            _helper?.Message(jsonMessage);
+            _helper_1_3_1?.Message(jsonMessage);
         }
 
         public void StartEnd()
         {
             Logger.LogInformation("StartEnd {0} {1}", "Helper", _id);
-            _nutShell?.StartEnd();
-            _nutShell_1_3_1?.StartEnd();
+            _helper?.StartEnd();
+            _helper_1_3_1?.StartEnd();
         }
 
         public void StopBegin()
         {
             Logger.LogInformation("StopBegin {0} {1}", "Helper", _id);
             _serviceCollection?.FlushAppInsightsLogging((bool) AppDomain.CurrentDomain.GetData("UseOffline"));
-            _nutShell?.StopBegin();
-            _nutShell_1_3_1?.StopBegin();
+            _helper?.StopBegin();
+            _helper_1_3_1?.StopBegin();
         }
 
         public override void Stop()
         {
             Logger.LogInformation("Stop {0} {1}", "Helper", _id);
             _serviceCollection?.FlushAppInsightsLogging((bool)AppDomain.CurrentDomain.GetData("UseOffline"));
-            _nutShell?.StopEnd();
-            _nutShell_1_3_1?.StopEnd();
+            _helper?.StopEnd();
+            _helper_1_3_1?.StopEnd();
         }
     }
 }

@@ -28,8 +28,8 @@ namespace jalrobex.service.launcher.NutShell
             {
                 try
                 {
-                    var message = result.AsyncState as Action<string>;
-                    message.EndInvoke(result);
+                    var handler = result.AsyncState as Action<string>;
+                    handler.EndInvoke(result);
                     if (!result.CompletedSynchronously && !result.IsCompleted)
                     {
                         throw new Exception("OnMessage not completed");
@@ -64,7 +64,7 @@ namespace jalrobex.service.launcher.NutShell
             }
         }
 
-        // Avoid remoting object lefetime issues.
+        // Avoid remoting object lifetime issues.
         public sealed override object InitializeLifetimeService() => null;
 
         // Dependency Injection

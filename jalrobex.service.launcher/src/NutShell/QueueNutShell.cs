@@ -20,7 +20,7 @@ namespace jalrobex.service.launcher.NutShell
         private Guid _id;
         private IServiceCollection _serviceCollection;
 
-        private readonly List<IDisposable> _nutShells = new List<IDisposable>();
+        private readonly List<IDisposable> _disposables = new List<IDisposable>();
 
         public QueueNutShell()
         {
@@ -28,29 +28,29 @@ namespace jalrobex.service.launcher.NutShell
             Logger = _serviceCollection.BuildServiceProvider().GetRequiredService<ILogger<QueueNutShell>>();
         }
 
-        public void Start(string config)
+        public void Start(string configurationJson)
         {
-            PackageConfiguration messageObject = JsonConvert.DeserializeObject<PackageConfiguration>(config);
+            PackageConfiguration configuration = JsonConvert.DeserializeObject<PackageConfiguration>(configurationJson);
             try
             {
-                _id = messageObject.Id;
+                _id = configuration.Id;
                 Logger.LogInformation("Create {0} {1}", "Queue", _id);
 
-                messageObject.Configuration.Add("OnMessage", new Action<string>(OnMessage));
+                configuration.Configuration.Add("OnMessage", new Action<string>(OnMessage));
 
-                var instance = GetPosInstance(messageObject);
-                _nutShells.AddRange(HostingHelper.SetupServiceForObject(messageObject, instance, _serviceCollection));
+                var instance = GetPosInstance(configuration);
+                _disposables.AddRange(HostingHelper.SetupServiceForObject(configuration, instance, _serviceCollection));
                 if (instance is IDisposable disposable)
                 {
-                    _nutShells.Add(disposable);
+                    _disposables.Add(disposable);
                 }
             }
             catch (AggregateException aggregateException)
             {
                 foreach (var e in aggregateException.InnerExceptions)
                 {
-                    Logger.LogError(e, "Error when trying to setup {0} {1} ({2}) with id {3}", "Queue", messageObject.Package, messageObject.Version,
-                        messageObject.Id);
+                    Logger.LogError(e, "Error when trying to setup {0} {1} ({2}) with id {3}", "Queue", configuration.Package, configuration.Version,
+                        configuration.Id);
                 }
                 throw;
             }
@@ -58,7 +58,7 @@ namespace jalrobex.service.launcher.NutShell
 
         private object GetPosInstance(PackageConfiguration config)
         {
-            if (NuGet.SemanticVersion.Parse(config.Version).Version < new Version(1, 3))
+            if (NuGet.SemanticVersion.Parse(config.Version).Version < AssemblyNameHelper.Version_1_3)
             {
                 AI.Setup(_serviceCollection.BuildServiceProvider().GetRequiredService<ILogger<ftService>>());
                 return Activator.CreateInstance(ReflectionHelpers.GetTypeFromPackage("jalrobex.service.worker", "IPOS", config.Package), config.Id, config.Configuration);
@@ -84,8 +84,7 @@ namespace jalrobex.service.launcher.NutShell
                 middlewareBootstrapper.Configuration = config.Configuration;
                 middlewareBootstrapper.ConfigureServices(_serviceCollection);
 
-                var helperClass = _serviceCollection.BuildServiceProvider().GetRequiredService<IPOS>();
-                return helperClass;
+                return _serviceCollection.BuildServiceProvider().GetRequiredService<IPOS>();
             }
         }
 
@@ -93,7 +92,7 @@ namespace jalrobex.service.launcher.NutShell
         {
             Logger.LogInformation("Stop {0} {1}", "Queue", _id);
             _serviceCollection?.FlushAppInsightsLogging((bool)AppDomain.CurrentDomain.GetData("UseOffline"));
-            _nutShells.ForEach(n=>n.Dispose());
+            _disposables.ForEach(n=>n.Dispose());
         }
     }
 }

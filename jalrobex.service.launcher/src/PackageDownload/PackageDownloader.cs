@@ -63,7 +63,7 @@ namespace jalrobex.service.launcher.PackageDownload
             var packageRepository = useOffline ? _localFeed : _jalrobexFeed;
             var semanticVersion = SemanticVersion.Parse(packageVersion);
 
-            if (semanticVersion.Version < new Version(1, 3))
+            if (semanticVersion.Version < AssemblyNameHelper.Version_1_3)
             {
                 return TryDownload(packageId, packageVersion, packageFolder, packageRepository, useOffline);
             }
@@ -224,7 +224,7 @@ namespace jalrobex.service.launcher.PackageDownload
             throw new NotImplementedException("The OS could not be detected.");
         }
 
-        private static FrameworkName GetApproximatMatchingFramework(IEnumerable<FrameworkName> supportedTargetFrameworks, int frameworkMajorVersion, int frameworkMinorVersion)
+        private static FrameworkName GetApproximateMatchingFramework(IEnumerable<FrameworkName> supportedTargetFrameworks, int frameworkMajorVersion, int frameworkMinorVersion)
         {
             var latestMatchingFramework = supportedTargetFrameworks.FirstOrDefault(x => x?.Version != null && x.Version.Major == frameworkMajorVersion && x.Version.Minor == frameworkMinorVersion);
             if (latestMatchingFramework == null)
@@ -248,7 +248,7 @@ namespace jalrobex.service.launcher.PackageDownload
         public IEnumerable<IPackageAssemblyReference> GetClosestSupportedAssemblyReferences(IEnumerable<IPackageAssemblyReference> assemblyReferences, int frameworkMajorVersion = 4, int frameworkMinorVersion = 6)
         {
 
-            var matchingVersion = GetApproximatMatchingFramework(assemblyReferences.Select(x => x.TargetFramework).Distinct(), frameworkMajorVersion, frameworkMinorVersion);
+            var matchingVersion = GetApproximateMatchingFramework(assemblyReferences.Select(x => x.TargetFramework).Distinct(), frameworkMajorVersion, frameworkMinorVersion);
 
             return assemblyReferences.Where(x => x.TargetFramework == matchingVersion);
         }

@@ -67,10 +67,9 @@ namespace jalrobex.service.launcher.NutShell.Bootstrapping
                     }
                     return client;
                 case "rest":
-                    var singWithoutGrpc = configuration.Url.Replace("rest://", "http://");                    
                     return HttpMESSCDFactory.CreateSSCDAsync(new ClientOptions
                     {
-                        Url = new Uri(singWithoutGrpc),
+                        Url = new Uri(configuration.Url.Replace("rest://", "http://")),
                         RetryPolicyOptions = retryPolicyOptions
                     }).Result;
                 default:

@@ -32,20 +32,20 @@ namespace jalrobex.service.launcher.NutShell.Bootstrapping
                         RetryPolicyOptions = RetryPolicyOptions.Default
                     }).Result;
                 case "rest":
-                    var singWithoutGrpc = configuration.Url.Replace("rest://", "http://");
+                    var httpUrl = configuration.Url.Replace("rest://", "http://");
                     // Mono gets its own HTTP factory; other runtimes use HttpPosFactory.
                     if (RuntimeHelpers.IsMono)
                     {
-                        return MonoHttpIPOSDFactory.CreatePosAsync(new HttpPosClientOptions
+                        return MonoHttpPosFactory.CreatePosAsync(new HttpPosClientOptions
                         {
-                            Url = new Uri(singWithoutGrpc),
+                            Url = new Uri(httpUrl),
                             RetryPolicyOptions = RetryPolicyOptions.Default
                         }).Result;                        
                     }
                    
                     return HttpPosFactory.CreatePosAsync(new HttpPosClientOptions
                     {
-                        Url = new Uri(singWithoutGrpc),
+                        Url = new Uri(httpUrl),
                         RetryPolicyOptions = RetryPolicyOptions.Default
                     }).Result;
                 // Any unrecognised URL type, including null, is treated as SOAP.

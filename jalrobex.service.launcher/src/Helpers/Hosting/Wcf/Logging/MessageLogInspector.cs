@@ -53,7 +53,7 @@ namespace jalrobex.service.launcher.Helpers.Hosting.Wcf.Logging
             {
                 var body = request.IsEmpty ? null : GetBody(buffer);
                 var operation = GetMethodParameters(body);
-                var message = $"{{Protocol}} Request | Method name: {{MethodName}} | Content-Type: {{ContentType}} | Request url: {{RequestUrl}}";
+                var message = "{Protocol} Request | Method name: {MethodName} | Content-Type: {ContentType} | Request url: {RequestUrl}";
                 if (!string.IsNullOrEmpty(body))
                 {
                     _logger.LogDebug(message + " | Request:" + Environment.NewLine + "{RequestBody}", _protocolName, operation.Name, operation.ContentType, operation.Url, body);
@@ -107,7 +107,7 @@ namespace jalrobex.service.launcher.Helpers.Hosting.Wcf.Logging
                 }
                 var body = reply.IsEmpty ? null : GetBody(buffer);
                 var operation = GetMethodParameters(body);
-                var message = $"{{Protocol}} Response | Method name: {{MethodName}} | Request url: {{RequestUrl}}";
+                var message = "{Protocol} Response | Method name: {MethodName} | Request url: {RequestUrl}";
                 // Reply bodies of operations whose name contains "journal" are never logged.
                 if (!string.IsNullOrEmpty(body) && !operation.Name.ContainsIgnoreCase("journal"))
                 {

@@ -6,7 +6,7 @@ using jalrobex.Middleware.Interface.Client.Http;
 
 namespace jalrobex.service.launcher.Helpers.Hosting.Wcf.Mono
 {
-    public static class MonoHttpIPOSDFactory
+    public static class MonoHttpPosFactory
     {
         public static async Task<IPOS> CreatePosAsync(HttpPosClientOptions options)
         {
