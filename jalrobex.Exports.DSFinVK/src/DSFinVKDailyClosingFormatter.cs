@@ -34,7 +34,7 @@ namespace jalrobex.Exports.DSFinVK
         public async Task Process(IList<ReceiptEntry> receiptEntries, List<ReceiptReferencesGroupedData> receiptReferences, long zNumber, string targetDirectory, Common.Models.TseData tseData)
         {
             var receiptJournal = receiptEntries.Last().ReceiptJournal;
-            var dailyClosingQueuItem = receiptEntries.Last().QueueItem;
+            var dailyClosingQueueItem = receiptEntries.Last().QueueItem;
 
             targetDirectory = Path.Combine(targetDirectory, $"{receiptJournal.ftReceiptMoment:yyyy-MM-dd}_{zNumber:D5}");
 
@@ -43,7 +43,7 @@ namespace jalrobex.Exports.DSFinVK
                 await formatter.ProcessAsync(targetDirectory, receiptEntries, new DailyClosingParameters
                 {
                     ZNumber = zNumber,
-                    DailyClosingMoment = dailyClosingQueuItem.cbReceiptMoment
+                    DailyClosingMoment = dailyClosingQueueItem.cbReceiptMoment
                 }, receiptReferences, tseData);
             }
 

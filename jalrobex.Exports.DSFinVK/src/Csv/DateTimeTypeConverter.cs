@@ -25,12 +25,12 @@ namespace jalrobex.Exports.DSFinVK.Csv
                 // whole seconds.
                 if (memberMapData?.Member != null)
                 {
-                    var precisonAttribute = memberMapData.Member.GetCustomAttributes(typeof(DateTimePrecisionAttribute), false).FirstOrDefault() as DateTimePrecisionAttribute;
-                    if (precisonAttribute != null)
+                    var precisionAttribute = memberMapData.Member.GetCustomAttributes(typeof(DateTimePrecisionAttribute), false).FirstOrDefault() as DateTimePrecisionAttribute;
+                    if (precisionAttribute != null)
                     {
                         // Milliseconds are written only when the attribute sets HasMilliseconds to
                         // true.
-                        if (precisonAttribute.HasMilliseconds)
+                        if (precisionAttribute.HasMilliseconds)
                         {
                             return dateTime.ToString(FORMAT_STRING_MS, CultureInfo.InvariantCulture);
                         }

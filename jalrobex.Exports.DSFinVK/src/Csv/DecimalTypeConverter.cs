@@ -22,12 +22,12 @@ namespace jalrobex.Exports.DSFinVK.Csv
                 cultureWithComma.NumberFormat.NumberDecimalSeparator = ",";
 
                 // memberMapData.Member is dereferenced here without a null check.
-                var precisonAttribute = memberMapData.Member.GetCustomAttributes(typeof(PrecisionAttribute), false).FirstOrDefault() as PrecisionAttribute;
-                if (precisonAttribute != null)
+                var precisionAttribute = memberMapData.Member.GetCustomAttributes(typeof(PrecisionAttribute), false).FirstOrDefault() as PrecisionAttribute;
+                if (precisionAttribute != null)
                 {                    
                     // Pads or rounds to Precision digits. For example, 12.5 with precision 5 is
                     // written as "12,50000".
-                    return decimalValue.ToString($"F{precisonAttribute.Precision}", cultureWithComma);
+                    return decimalValue.ToString($"F{precisionAttribute.Precision}", cultureWithComma);
                 }               
                 // With no attribute, the default is two digits. For example, 12.5 is written as
                 // "12,50".

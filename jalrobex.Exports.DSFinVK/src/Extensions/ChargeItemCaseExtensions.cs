@@ -2,6 +2,7 @@ using jalrobex.Exports.Common.Extensions;
 using jalrobex.ifPOS.v1;
 using Microsoft.Extensions.Logging;
 using System;
+using static jalrobex.Exports.DSFinVK.Constants.DSFinVKConstants;
 
 namespace jalrobex.Exports.DSFinVK.Extensions
 {
@@ -16,11 +17,11 @@ namespace jalrobex.Exports.DSFinVK.Extensions
             var vatKey = GetBaseVatKey(logger, chargeItemCase);
             switch (vatKey)
             {
-                case 1:
+                case VatKeys.General:
                     return ComputeGeneralVatKey(sentVatRate, moment);
-                case 2:
+                case VatKeys.Reduced:
                     return ComputeReducedVatKey(sentVatRate, moment);
-                case 7:
+                case VatKeys.NotDetectable:
                     return ComputeUnknownVatKey(sentVatRate);
                 default:
                     return vatKey;
@@ -36,15 +37,15 @@ namespace jalrobex.Exports.DSFinVK.Extensions
 
             return GetVATKey(chargeItemCase, logger, sentVatRate, moment) switch
             {
-                1 => 19.00m,
-                2 => 7.00m,
-                3 => 10.70m,
-                4 => 5.50m,
-                5 or 6 or 7 => 0.0m,
-                11 => 19.00m,
-                12 => 7.00m,
-                21 => 16.00m,
-                22 => 5.00m,
+                VatKeys.General => 19.00m,
+                VatKeys.Reduced => 7.00m,
+                VatKeys.AverageRate => 10.70m,
+                VatKeys.AverageRateReduced => 5.50m,
+                VatKeys.NotTaxable or VatKeys.Excempt or VatKeys.NotDetectable => 0.0m,
+                VatKeys.GeneralHistoric => 19.00m,
+                VatKeys.ReducedHistoric => 7.00m,
+                VatKeys.GeneralHistoricCovid => 16.00m,
+                VatKeys.ReducedHistoricCovid => 5.00m,
                 _ => throw new Exception("VAT key not supported.")
             };
         }
@@ -54,8 +55,8 @@ namespace jalrobex.Exports.DSFinVK.Extensions
             var baseCase = chargeItemCase & 0x0000FFFF; // just process the lowest 2 bytes
             return baseCase switch
             {
-                0x00 => 7,
-                0x49 or 0x59 or 0x60 or 0x68 or (>= 0x90 and <= 0x97) or 0xA1 or 0xA2 => 5,
+                0x00 => VatKeys.NotDetectable,
+                0x49 or 0x59 or 0x60 or 0x68 or (>= 0x90 and <= 0x97) or 0xA1 or 0xA2 => VatKeys.NotTaxable,
                 (>= 0x01 and <= 0x07) or (>= 0x11 and <= 0x17) or (>= 0x19 and <= 0x1F) or (>= 0x21 and <= 0x27)
                     or (>= 0x29 and <= 0x2F) or (>= 0x31 and <= 0x37) or (>= 0x39 and <= 0x3F) or (>= 0x41 and <= 0x47)
                     or (>= 0x51 and <= 0x57) or (>= 0x61 and <= 0x67) or (>= 0x69 and <= 0x6F) or (>= 0x71 and <= 0x77)
@@ -68,11 +69,11 @@ namespace jalrobex.Exports.DSFinVK.Extensions
         {
             return sentVatRate switch
             {
-                0.0m => 1,
-                16.00m when moment >= _reducedTimeframeEnd => 21,
-                7.00m when moment >= _extendedReducedTimeframeEnd => 21,
-                19.00m when moment.Between(_reducedTimeframeBegin, _reducedTimeframeEnd) => 11,
-                _ => 1
+                0.0m => VatKeys.General,
+                16.00m when moment >= _reducedTimeframeEnd => VatKeys.GeneralHistoricCovid,
+                7.00m when moment >= _extendedReducedTimeframeEnd => VatKeys.GeneralHistoricCovid,
+                19.00m when moment.Between(_reducedTimeframeBegin, _reducedTimeframeEnd) => VatKeys.GeneralHistoric,
+                _ => VatKeys.General
             };
         }
 
@@ -80,22 +81,22 @@ namespace jalrobex.Exports.DSFinVK.Extensions
         {
             return sentVatRate switch
             {
-                0.0m => 2,
-                5.00m when moment >= _reducedTimeframeEnd => 22,
-                7.00m when moment.Between(_reducedTimeframeBegin, _reducedTimeframeEnd) => 12,
-                _ => 2
+                0.0m => VatKeys.Reduced,
+                5.00m when moment >= _reducedTimeframeEnd => VatKeys.ReducedHistoricCovid,
+                7.00m when moment.Between(_reducedTimeframeBegin, _reducedTimeframeEnd) => VatKeys.ReducedHistoric,
+                _ => VatKeys.Reduced
             };
         }
 
         private static int ComputeUnknownVatKey(decimal sentVatRate)
         {
-            return sentVatRate == 0.0m ? 7 : Convert.ToInt32(sentVatRate * 100 + 1000);
+            return sentVatRate == 0.0m ? VatKeys.NotDetectable : Convert.ToInt32(sentVatRate * 100 + 1000);
         }
 
         private static int GetVatNotDetectable(ILogger logger, long chargeItemCase)
         {
             logger.LogWarning($"ftChargeItemCase {chargeItemCase:x} is not supported. Default NotDetectable (0,00% - UmsatzsteuerNichtErmittelbar) used.");
-            return 7;
+            return VatKeys.NotDetectable;
         }
     }
 }

@@ -29,11 +29,11 @@ namespace jalrobex.Exports.DSFinVK.Factories.CashpointClosing
                                       .SelectMany(x => x.cbChargeItems.Select(ci => (ci, x.cbReceiptMoment)).Where(y => y.ci != null));
 
             var payItems = requests.Where(x => x.cbPayItems != null)
-                                      .SelectMany(x => x.cbPayItems.Select(pi => (pi, x.cbReceiptMoment, x)).Where(y => y.pi != null && y.pi.MustBeTransformedToBusinessCase()));
+                                      .SelectMany(x => x.cbPayItems.Select(pi => (pi, x.cbReceiptMoment, request: x)).Where(y => y.pi != null && y.pi.MustBeTransformedToBusinessCase()));
 
-            var groupedByChargeItemCase = chargeItems.GroupBy(x => (x.ci.GetBusinessCaseType(_logger), x.ci.GetVATKey(_logger, x.cbReceiptMoment), GetAgencyId(x.ci)));
+            var groupedByChargeItemCase = chargeItems.GroupBy(x => (GvTyp: x.ci.GetBusinessCaseType(_logger), VatKey: x.ci.GetVATKey(_logger, x.cbReceiptMoment), AgencyId: GetAgencyId(x.ci)));
 
-            var groupedByPayItemCase = payItems.GroupBy(x => (x.pi.GetBusinessCaseType(x.x), NON_TAXABLE_ID, GetAgencyId(x.pi)));
+            var groupedByPayItemCase = payItems.GroupBy(x => (GvTyp: x.pi.GetBusinessCaseType(x.request), VatKey: NON_TAXABLE_ID, AgencyId: GetAgencyId(x.pi)));
 
             var zGvTyps = new List<ZGVTyp>();
 
@@ -48,10 +48,10 @@ namespace jalrobex.Exports.DSFinVK.Factories.CashpointClosing
                     Z_KASSE_ID = _parameters.CashboxIdentification,
                     Z_ERSTELLUNG = dailyClosingMoment,
                     Z_NR = zNumber,
-                    GV_TYP = group.Key.Item1,
+                    GV_TYP = group.Key.GvTyp,
                     GV_NAME = string.Empty,
-                    AGENTUR_ID = group.Key.Item3,
-                    UST_SCHLUESSEL = group.Key.Item2,
+                    AGENTUR_ID = group.Key.AgencyId,
+                    UST_SCHLUESSEL = group.Key.VatKey,
                     Z_UMS_BRUTTO = turnoverGross,
                     Z_UMS_NETTO = turnoverGross - taxSum,
                     Z_UST = taxSum
@@ -62,7 +62,7 @@ namespace jalrobex.Exports.DSFinVK.Factories.CashpointClosing
             {
                 var businessCaseZGV = group.Sum(x => CalculationHelper.InverseAmountOnPayitemReceivable(CalculationHelper.GetAmount(x.pi.ftPayItemCase, x.pi.Quantity, x.pi.Amount)));
 
-                var businessTyp = zGvTyps.FirstOrDefault(x => x.GV_TYP == group.Key.Item1 && x.AGENTUR_ID == group.Key.Item3 && x.UST_SCHLUESSEL == group.Key.Item2);
+                var businessTyp = zGvTyps.FirstOrDefault(x => x.GV_TYP == group.Key.GvTyp && x.AGENTUR_ID == group.Key.AgencyId && x.UST_SCHLUESSEL == group.Key.VatKey);
 
                 if (businessTyp != null)
                 {
@@ -76,10 +76,10 @@ namespace jalrobex.Exports.DSFinVK.Factories.CashpointClosing
                         Z_KASSE_ID = _parameters.CashboxIdentification,
                         Z_ERSTELLUNG = dailyClosingMoment,
                         Z_NR = zNumber,
-                        GV_TYP = group.Key.Item1,
+                        GV_TYP = group.Key.GvTyp,
                         GV_NAME = string.Empty,
-                        AGENTUR_ID = group.Key.Item3,
-                        UST_SCHLUESSEL = group.Key.Item2,
+                        AGENTUR_ID = group.Key.AgencyId,
+                        UST_SCHLUESSEL = group.Key.VatKey,
                         Z_UMS_BRUTTO = businessCaseZGV,
                         Z_UMS_NETTO = businessCaseZGV,
                         Z_UST = 0

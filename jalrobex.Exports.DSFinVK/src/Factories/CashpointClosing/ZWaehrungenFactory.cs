@@ -42,7 +42,7 @@ namespace jalrobex.Exports.DSFinVK.Factories.CashpointClosing
 
             foreach (var group in foreignCurrencyPayItems)
             {
-                var foreignConvertedToMainAmount = group.Sum(x => CalculationHelper.GetAmount(x.PayItem.ftPayItemCase, x.PayItem.Quantity, x.CaseData.ForeignCurrencyAmount.GetValueOrDefault()));
+                var foreignCurrencyAmount = group.Sum(x => CalculationHelper.GetAmount(x.PayItem.ftPayItemCase, x.PayItem.Quantity, x.CaseData.ForeignCurrencyAmount.GetValueOrDefault()));
 
                 yield return new ZWaehrung
                 {
@@ -50,7 +50,7 @@ namespace jalrobex.Exports.DSFinVK.Factories.CashpointClosing
                     Z_ERSTELLUNG = dailyClosingMoment,
                     Z_NR = zNumber,
                     ZAHLART_WAEH = group.Key,
-                    ZAHLART_BETRAG_WAEH = foreignConvertedToMainAmount
+                    ZAHLART_BETRAG_WAEH = foreignCurrencyAmount
                 };
             }
         }

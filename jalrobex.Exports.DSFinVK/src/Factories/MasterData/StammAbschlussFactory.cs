@@ -8,6 +8,7 @@ using jalrobex.Exports.DSFinVK.Models;
 using jalrobex.Exports.DSFinVK.Models.MasterData;
 using jalrobex.Exports.Common.Models;
 using jalrobex.Exports.Common.Helpers;
+using jalrobex.Exports.DSFinVK.Constants;
 
 
 namespace jalrobex.Exports.DSFinVK.Factories.MasterData
@@ -38,7 +39,7 @@ namespace jalrobex.Exports.DSFinVK.Factories.MasterData
                 Z_ERSTELLUNG = dailyClosingMoment,
                 Z_NR = zNumber,
                 Z_BUCHUNGSTAG = "",
-                TAXONOMIE_VERSION = "2.3",
+                TAXONOMIE_VERSION = TaskConstants.Versions.TAXONOMIE,
                 Z_START_ID = firstReceiptInDay?.ftReceiptIdentification,
                 Z_ENDE_ID = lastReceiptInDay?.ftReceiptIdentification,
                 Z_SE_ZAHLUNGEN = payItems.Sum(x => x.PayItem.HasForeignCurrency(x.CaseData) ? CalculationHelper.GetAmount(x.PayItem.ftPayItemCase, x.PayItem.Quantity, x.CaseData.BaseCurrencyAmount!.Value) : CalculationHelper.GetAmount(x.PayItem.ftPayItemCase, x.PayItem.Quantity, x.PayItem.Amount)),

@@ -8,6 +8,7 @@ using jalrobex.Exports.DSFinVK.Models.MasterData;
 using jalrobex.Exports.DSFinVK.Extensions;
 using Microsoft.Extensions.Logging;
 using jalrobex.Exports.Common.Models;
+using jalrobex.Exports.DSFinVK.Constants;
 
 
 namespace jalrobex.Exports.DSFinVK.Factories.MasterData
@@ -25,7 +26,7 @@ namespace jalrobex.Exports.DSFinVK.Factories.MasterData
 
         public IEnumerable<StammKasse> Create(MasterDataConfiguration masterData, IList<ReceiptEntry> receiptEntries, long zNumber, DateTime dailyClosingMoment)
         {
-            var noneDetectableVatId = DailyClosingContainsNonDetectableVatId(receiptEntries);
+            var nonDetectableVatId = DailyClosingContainsNonDetectableVatId(receiptEntries);
 
             var posSystemIds = receiptEntries.Select(x => x.ReceiptRequest).Select(x => x.ftPosSystemId).Where(x => !string.IsNullOrEmpty(x)).Distinct().ToList();
             foreach (var posSystemId in posSystemIds)
@@ -42,7 +43,7 @@ namespace jalrobex.Exports.DSFinVK.Factories.MasterData
                     KASSE_SW_BRAND = "jalrobex.Middleware",
                     KASSE_SW_VERSION = _parameters.MiddlewareVersion,
                     KASSE_BASISWAEH_CODE = posSystemMasterData == null ? "EUR" : posSystemMasterData.BaseCurrency,
-                    KEINE_UST_ZUORDNUNG = noneDetectableVatId ? "1" : "0"
+                    KEINE_UST_ZUORDNUNG = nonDetectableVatId ? "1" : "0"
                 };
                 yield return kasse;
             }
@@ -54,7 +55,7 @@ namespace jalrobex.Exports.DSFinVK.Factories.MasterData
                  .Select(x => x.ReceiptRequest)
                  .Where(x => x.cbChargeItems != null)
                  .SelectMany(x => x.cbChargeItems.Select(ci => (ci, x.cbReceiptMoment)).Where(x => x.ci != null))
-                 .Any(x => x.ci.GetVATKey(_logger, x.cbReceiptMoment) == 7);
+                 .Any(x => x.ci.GetVATKey(_logger, x.cbReceiptMoment) == DSFinVKConstants.VatKeys.NotDetectable);
         }
     }
 }

@@ -14,9 +14,9 @@ namespace jalrobex.Exports.DSFinVK.Factories.MasterData
     {
         private readonly DSFinVKParameters _parameters;
 
-        public StammOrteFactory(DSFinVKParameters paramaters)
+        public StammOrteFactory(DSFinVKParameters parameters)
         {
-            _parameters = paramaters;
+            _parameters = parameters;
         }
 
         public StammOrt Create(MasterDataConfiguration masterData, long zNumber, DateTime dailyClosingMoment)

@@ -6,6 +6,7 @@ using jalrobex.Exports.DSFinVK.Models.MasterData;
 using jalrobex.Exports.Common.Extensions;
 using jalrobex.Exports.Common.Models;
 using jalrobex.Exports.Common.Helpers;
+using jalrobex.Exports.DSFinVK.Constants;
 
 namespace jalrobex.Exports.DSFinVK.Factories.MasterData
 {
@@ -20,9 +21,9 @@ namespace jalrobex.Exports.DSFinVK.Factories.MasterData
 
         public StammTSE Create(ReceiptResponse dailyClosingResponse, long zNumber, DateTime dailyClosingMoment, TseData tseData)
         {
-            var publicKey = dailyClosingResponse.ftSignatures.FirstOrDefault(x => x.ftSignatureType == 4919338167972134942L)?.Data;
-            var signAlgorithm = dailyClosingResponse.ftSignatures.FirstOrDefault(x => x.ftSignatureType == 4919338167972134939L)?.Data;
-            var timeFormat = dailyClosingResponse.ftSignatures.FirstOrDefault(x => x.ftSignatureType == 4919338167972134940L)?.Data;
+            var publicKey = dailyClosingResponse.ftSignatures.FirstOrDefault(x => x.ftSignatureType == (long) SignatureTypesDE.PublicKey)?.Data;
+            var signAlgorithm = dailyClosingResponse.ftSignatures.FirstOrDefault(x => x.ftSignatureType == (long) SignatureTypesDE.SignAlgorithm)?.Data;
+            var timeFormat = dailyClosingResponse.ftSignatures.FirstOrDefault(x => x.ftSignatureType == (long) SignatureTypesDE.TimeFormat)?.Data;
             publicKey ??= tseData?.PublicKeyBase64;
             signAlgorithm ??= tseData?.SignAlgorithm;
             timeFormat ??= tseData?.TimeFormat;

@@ -29,14 +29,14 @@ namespace jalrobex.Exports.DSFinVK.Factories.MasterData
             // Zusammenfassung nach Steuersätzen
             var zReceiptRequests = receiptEntries.Select(x => x.ReceiptRequest);
 
-            var grouppedByChargeItemVatKeys = zReceiptRequests.Where(x => x.cbChargeItems != null)
+            var groupedByChargeItemVatKeys = zReceiptRequests.Where(x => x.cbChargeItems != null)
                                            .SelectMany(x => x.cbChargeItems.Select(ci => (ci, x.cbReceiptMoment)).Where(y => y.ci != null))
-                                           .GroupBy(x => (x.ci.GetVATKey(_logger, x.cbReceiptMoment), x.ci.GetVATDefinition(_logger), x.ci.GetVATRate(_logger, x.cbReceiptMoment)));
+                                           .GroupBy(x => (VatKey: x.ci.GetVATKey(_logger, x.cbReceiptMoment), VatDefinition: x.ci.GetVATDefinition(_logger), VatRate: x.ci.GetVATRate(_logger, x.cbReceiptMoment)));
            
             var payitems = zReceiptRequests.Where(x => x.cbPayItems != null)
                                             .SelectMany(x => x.cbPayItems.Select(pi => (pi, x.cbReceiptMoment)).Where(y => y.pi != null && y.pi.MustBeTransformedToBusinessCase()));
             var stammUsts = new List<StammUst>();
-            foreach (var group in grouppedByChargeItemVatKeys)
+            foreach (var group in groupedByChargeItemVatKeys)
             {
                 var sumA = group.Sum(x => x.ci.Amount);
                 var sumB = group.Sum(x => x.ci.CalculateVAT(_logger, x.cbReceiptMoment));
@@ -45,9 +45,9 @@ namespace jalrobex.Exports.DSFinVK.Factories.MasterData
                     Z_KASSE_ID = _parameters.CashboxIdentification,
                     Z_ERSTELLUNG = dailyClosingMoment,
                     Z_NR = zNumber,
-                    UST_SCHLUESSEL = group.Key.Item1,
-                    UST_SATZ = group.Key.Item3,
-                    UST_BESCHR = group.Key.Item2
+                    UST_SCHLUESSEL = group.Key.VatKey,
+                    UST_SATZ = group.Key.VatRate,
+                    UST_BESCHR = group.Key.VatDefinition
                 });
             }
 

@@ -21,25 +21,25 @@ namespace jalrobex.Exports.DSFinVK.Factories.SingleRecordings
 
         public IEnumerable<BonReferenz> Create(List<ReceiptReferencesGroupedData> receiptReferences)
         {
-            foreach (var receiptEntry in receiptReferences)
+            foreach (var receiptReference in receiptReferences)
             {
-                if(string.IsNullOrEmpty(receiptEntry.SourceReceiptIdentification))
+                if(string.IsNullOrEmpty(receiptReference.SourceReceiptIdentification))
                 {
                     continue;
                 }
-                else if (!string.IsNullOrEmpty(receiptEntry.TargetReceiptCaseData) && receiptEntry.SourceQueueItemId == null)
+                else if (!string.IsNullOrEmpty(receiptReference.TargetReceiptCaseData) && receiptReference.SourceQueueItemId == null)
                 {
                     ReceiptCaseData receiptCaseData;
                     try
                     {
-                        receiptCaseData = JsonConvert.DeserializeObject<ReceiptCaseData>(receiptEntry.TargetReceiptCaseData);
+                        receiptCaseData = JsonConvert.DeserializeObject<ReceiptCaseData>(receiptReference.TargetReceiptCaseData);
                     }
                     catch (Exception)
                     {
                         continue;
                     }
 
-                    var referenz = createBonReferenz(receiptEntry);
+                    var referenz = CreateBonReferenz(receiptReference);
                     referenz.REF_TYP = receiptCaseData.RefType;
                     referenz.REF_NAME = receiptCaseData.RefName;
                     referenz.REF_DATUM = receiptCaseData.RefMoment;
@@ -50,31 +50,31 @@ namespace jalrobex.Exports.DSFinVK.Factories.SingleRecordings
                 }
                 else
                 {
-                    var referenz = createBonReferenz(receiptEntry);
+                    var referenz = CreateBonReferenz(receiptReference);
                     referenz.REF_TYP = "Transaktion";
-                    referenz.REF_DATUM = receiptEntry.SourceZMoment;
+                    referenz.REF_DATUM = receiptReference.SourceZMoment;
                     referenz.REF_Z_KASSE_ID = _parameters.CashboxIdentification;
-                    referenz.REF_BON_ID = receiptEntry.SourceReceiptIdentification;
-                    if(receiptEntry.SourceZNumber != null)
-                        referenz.REF_Z_NR = receiptEntry.SourceZNumber.Value;
+                    referenz.REF_BON_ID = receiptReference.SourceReceiptIdentification;
+                    if(receiptReference.SourceZNumber != null)
+                        referenz.REF_Z_NR = receiptReference.SourceZNumber.Value;
                     yield return referenz;
                 }
 
             }
         }
 
-        private BonReferenz createBonReferenz(ReceiptReferencesGroupedData receiptEntry)
+        private BonReferenz CreateBonReferenz(ReceiptReferencesGroupedData receiptReference)
         {
             var bonReferenz = new BonReferenz
             {
                 Z_KASSE_ID = _parameters.CashboxIdentification,
-                BON_ID = receiptEntry.TargetReceiptIdentification,
+                BON_ID = receiptReference.TargetReceiptIdentification,
                 POS_ZEILE = null
             };
-            if (receiptEntry.TargetZMoment != null && receiptEntry.TargetZNumber != null)
+            if (receiptReference.TargetZMoment != null && receiptReference.TargetZNumber != null)
             {
-                bonReferenz.Z_ERSTELLUNG = receiptEntry.TargetZMoment.Value;
-                bonReferenz.Z_NR = receiptEntry.TargetZNumber.Value;
+                bonReferenz.Z_ERSTELLUNG = receiptReference.TargetZMoment.Value;
+                bonReferenz.Z_NR = receiptReference.TargetZNumber.Value;
             }
 
             return bonReferenz;

@@ -7,48 +7,48 @@ namespace jalrobex.Exports.DSFinVK.Factories.SingleRecordings
 {
     public class BonkopfAbrKreisFactory
     {
-        private readonly DSFinVKParameters _paramaters;
+        private readonly DSFinVKParameters _parameters;
 
         public BonkopfAbrKreisFactory(DSFinVKParameters parameters)
         {
-            _paramaters = parameters;
+            _parameters = parameters;
         }
 
         public IEnumerable<BonkopfAbrKreis> Create(ReceiptEntry kassenbeleg, long zNumber, System.DateTime dailyClosingMoment)
         {
-            var requestV0 = kassenbeleg.ReceiptRequest;
-            var responseV0 = kassenbeleg.ReceiptResponse;
+            var request = kassenbeleg.ReceiptRequest;
+            var response = kassenbeleg.ReceiptResponse;
 
-            if (!string.IsNullOrEmpty(requestV0.cbPreviousReceiptReference))
+            if (!string.IsNullOrEmpty(request.cbPreviousReceiptReference))
             {
                 yield return new BonkopfAbrKreis()
                 {
-                    Z_KASSE_ID = _paramaters.CashboxIdentification,
+                    Z_KASSE_ID = _parameters.CashboxIdentification,
                     Z_ERSTELLUNG = dailyClosingMoment,
                     Z_NR = zNumber,
-                    BON_ID = responseV0.ftReceiptIdentification,
-                    ABRECHNUNGSKREIS = requestV0.cbPreviousReceiptReference
+                    BON_ID = response.ftReceiptIdentification,
+                    ABRECHNUNGSKREIS = request.cbPreviousReceiptReference
                 };
             }
-            else if (!string.IsNullOrEmpty(requestV0.cbArea))
+            else if (!string.IsNullOrEmpty(request.cbArea))
             {
                 yield return new BonkopfAbrKreis()
                 {
-                    Z_KASSE_ID = _paramaters.CashboxIdentification,
+                    Z_KASSE_ID = _parameters.CashboxIdentification,
                     Z_ERSTELLUNG = dailyClosingMoment,
                     Z_NR = zNumber,
-                    BON_ID = responseV0.ftReceiptIdentification,
-                    ABRECHNUNGSKREIS = requestV0.cbArea
+                    BON_ID = response.ftReceiptIdentification,
+                    ABRECHNUNGSKREIS = request.cbArea
                 };
             }
             else if (!string.IsNullOrEmpty(kassenbeleg.QueueItem.cbReceiptReference))
             {
                 yield return new BonkopfAbrKreis()
                 {
-                    Z_KASSE_ID = _paramaters.CashboxIdentification,
+                    Z_KASSE_ID = _parameters.CashboxIdentification,
                     Z_ERSTELLUNG = dailyClosingMoment,
                     Z_NR = zNumber,
-                    BON_ID = responseV0.ftReceiptIdentification,
+                    BON_ID = response.ftReceiptIdentification,
                     ABRECHNUNGSKREIS = kassenbeleg.QueueItem.cbReceiptReference
                 };
             }

@@ -22,31 +22,31 @@ namespace jalrobex.Exports.DSFinVK.Factories.SingleRecordings
 
         public Bonkopf Create(ReceiptEntry kassenbeleg, long zNumber, System.DateTime dailyClosingMoment)
         {
-            var requestV0 = kassenbeleg.ReceiptRequest;
-            var responseV0 = kassenbeleg.ReceiptResponse;
-            var customer = SerializationHelper.GetCustomer(requestV0);
+            var request = kassenbeleg.ReceiptRequest;
+            var response = kassenbeleg.ReceiptResponse;
+            var customer = SerializationHelper.GetCustomer(request);
             
-            var bonNr = long.Parse(responseV0.ftReceiptIdentification.Split('#')[0].Substring(2), NumberStyles.HexNumber);
-            var receiptCaseData = SerializationHelper.GetReceiptCaseData(requestV0);
+            var bonNr = long.Parse(response.ftReceiptIdentification.Split('#')[0].Substring(2), NumberStyles.HexNumber);
+            var receiptCaseData = SerializationHelper.GetReceiptCaseData(request);
 
-            if (requestV0.IsReceiptProcessType())
+            if (request.IsReceiptProcessType())
             {
-                var umsBrutto = (requestV0.cbChargeItems != null ? requestV0.cbChargeItems.Where(x => x != null).Sum(x => CalculationHelper.GetAmount(x.ftChargeItemCase, x.Quantity, x.Amount)) : System.Decimal.Zero) + (requestV0.cbPayItems != null ? requestV0.cbPayItems.Where(pi => pi != null && pi.MustBeTransformedToBusinessCase()).Select(pi => pi).Sum(x => CalculationHelper.InverseAmountOnPayitemReceivable(CalculationHelper.GetAmount(x.ftPayItemCase, x.Quantity, x.Amount))) : System.Decimal.Zero);
+                var umsBrutto = (request.cbChargeItems != null ? request.cbChargeItems.Where(x => x != null).Sum(x => CalculationHelper.GetAmount(x.ftChargeItemCase, x.Quantity, x.Amount)) : decimal.Zero) + (request.cbPayItems != null ? request.cbPayItems.Where(pi => pi != null && pi.MustBeTransformedToBusinessCase()).Sum(x => CalculationHelper.InverseAmountOnPayitemReceivable(CalculationHelper.GetAmount(x.ftPayItemCase, x.Quantity, x.Amount))) : decimal.Zero);
                 return new Bonkopf
                 {
                     Z_KASSE_ID = _parameters.CashboxIdentification,
                     Z_ERSTELLUNG = dailyClosingMoment,
                     Z_NR = zNumber,
-                    BON_ID = responseV0.ftReceiptIdentification,
+                    BON_ID = response.ftReceiptIdentification,
                     BON_NR = bonNr,
-                    BON_TYP = requestV0.GetBonType(),
+                    BON_TYP = request.GetBonType(),
                     BON_NAME = receiptCaseData?.ReceiptName ?? GetDefaultNameIfAVSonstige(kassenbeleg.ReceiptRequest),
                     TERMINAL_ID = null,
-                    BON_STORNO = requestV0.IsVoidReceipt(),
-                    BON_START = responseV0.GetDateTimeFromSignature(SignatureTypesDE.VorgangsBeginn) ?? requestV0.GetReceiptActionStartMoment(),
-                    BON_ENDE = responseV0.GetDateTimeFromSignature(SignatureTypesDE.LogTime) ?? requestV0.cbReceiptMoment,
-                    BEDIENER_ID = receiptCaseData?.UserId ?? requestV0.cbUser ?? "Nicht angegeben",
-                    BEDIENER_NAME = requestV0.cbUser,
+                    BON_STORNO = request.IsVoidReceipt(),
+                    BON_START = response.GetDateTimeFromSignature(SignatureTypesDE.VorgangsBeginn) ?? request.GetReceiptActionStartMoment(),
+                    BON_ENDE = response.GetDateTimeFromSignature(SignatureTypesDE.LogTime) ?? request.cbReceiptMoment,
+                    BEDIENER_ID = receiptCaseData?.UserId ?? request.cbUser ?? "Nicht angegeben",
+                    BEDIENER_NAME = request.cbUser,
                     KUNDE_NAME =  customer?.CustomerName,
                     KUNDE_ID = customer?.CustomerId,
                     KUNDE_TYP = customer?.CustomerType,
@@ -67,13 +67,13 @@ namespace jalrobex.Exports.DSFinVK.Factories.SingleRecordings
                     Z_KASSE_ID = _parameters.CashboxIdentification,
                     Z_ERSTELLUNG = dailyClosingMoment,
                     Z_NR = zNumber,
-                    BON_ID = responseV0.ftReceiptIdentification,
+                    BON_ID = response.ftReceiptIdentification,
                     BON_NR = bonNr,
                     BON_NAME = receiptCaseData?.ReceiptName ?? GetDefaultNameIfAVSonstige(kassenbeleg.ReceiptRequest),
-                    BON_TYP = requestV0.GetBonType(),
-                    BON_START = responseV0.GetDateTimeFromSignature(SignatureTypesDE.VorgangsBeginn) ?? requestV0.GetReceiptActionStartMoment(),
-                    BON_ENDE = responseV0.GetDateTimeFromSignature(SignatureTypesDE.LogTime) ?? requestV0.cbReceiptMoment,
-                    BEDIENER_ID = receiptCaseData?.UserId ?? requestV0.cbUser ?? "Nicht angegeben",
+                    BON_TYP = request.GetBonType(),
+                    BON_START = response.GetDateTimeFromSignature(SignatureTypesDE.VorgangsBeginn) ?? request.GetReceiptActionStartMoment(),
+                    BON_ENDE = response.GetDateTimeFromSignature(SignatureTypesDE.LogTime) ?? request.cbReceiptMoment,
+                    BEDIENER_ID = receiptCaseData?.UserId ?? request.cbUser ?? "Nicht angegeben",
                     BON_NOTIZ = receiptCaseData?.ReceiptNote
                 };
             }

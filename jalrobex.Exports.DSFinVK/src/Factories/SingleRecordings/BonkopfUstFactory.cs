@@ -8,6 +8,7 @@ using jalrobex.Exports.DSFinVK.Models;
 using jalrobex.Exports.DSFinVK.Models.SingleRecordings;
 using jalrobex.ifPOS.v1;
 using Microsoft.Extensions.Logging;
+using jalrobex.Exports.DSFinVK.Constants;
 
 namespace jalrobex.Exports.DSFinVK.Factories.SingleRecordings
 {
@@ -51,12 +52,12 @@ namespace jalrobex.Exports.DSFinVK.Factories.SingleRecordings
                     });
                 }
 
-                var ust_schluessel_5 = result.FirstOrDefault(x => x.UST_SCHLUESSEL == 5);
+                var notTaxableUst = result.FirstOrDefault(x => x.UST_SCHLUESSEL == DSFinVKConstants.VatKeys.NotTaxable);
                 var fromTransformedPayItems = CreateFromTransformedPayItems(request, response, zNumber, dailyClosingMoment);
-                if (ust_schluessel_5 != null && fromTransformedPayItems.BON_BRUTTO != decimal.Zero)
+                if (notTaxableUst != null && fromTransformedPayItems.BON_BRUTTO != decimal.Zero)
                 {
-                    ust_schluessel_5.BON_BRUTTO += fromTransformedPayItems.BON_BRUTTO;
-                    ust_schluessel_5.BON_NETTO += fromTransformedPayItems.BON_NETTO;
+                    notTaxableUst.BON_BRUTTO += fromTransformedPayItems.BON_BRUTTO;
+                    notTaxableUst.BON_NETTO += fromTransformedPayItems.BON_NETTO;
                 }
                 else if (fromTransformedPayItems.BON_BRUTTO != decimal.Zero)
                 {
@@ -77,7 +78,7 @@ namespace jalrobex.Exports.DSFinVK.Factories.SingleRecordings
             return result;
         }
 
-        private BonkopfUst CreateFromTransformedPayItems(ReceiptRequest request, ReceiptResponse lastResponse, long zNumber, DateTime dailyClosingMoment)
+        private BonkopfUst CreateFromTransformedPayItems(ReceiptRequest request, ReceiptResponse response, long zNumber, DateTime dailyClosingMoment)
         {
             var brutto = request
                 .cbPayItems?
@@ -88,8 +89,8 @@ namespace jalrobex.Exports.DSFinVK.Factories.SingleRecordings
                 Z_KASSE_ID = _parameters.CashboxIdentification,
                 Z_ERSTELLUNG = dailyClosingMoment,
                 Z_NR = zNumber,
-                BON_ID = lastResponse.ftReceiptIdentification,
-                UST_SCHLUESSEL = 5,
+                BON_ID = response.ftReceiptIdentification,
+                UST_SCHLUESSEL = DSFinVKConstants.VatKeys.NotTaxable,
                 BON_BRUTTO = brutto,
                 BON_NETTO = brutto,
                 BON_UST = 0

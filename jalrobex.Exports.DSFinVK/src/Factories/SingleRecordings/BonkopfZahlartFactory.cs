@@ -32,24 +32,24 @@ namespace jalrobex.Exports.DSFinVK.Factories.SingleRecordings
                                            let type = x.GetPaymentType()
                                            select new
                                            {
-                                               x,
+                                               PayItem = x,
                                                data,
                                                type
-                                           } into x
-                                           group x by new
+                                           } into item
+                                           group item by new
                                            {
-                                               PaymentType = x.type,
-                                               PaymentName = x.data?.ItemCaseName ?? x.x.Description,
-                                               CurrencyCode = x.data?.CurrencyCode
-                                           } into x
-                                           where x.Key.PaymentType != null
-                                           select x;
+                                               PaymentType = item.type,
+                                               PaymentName = item.data?.ItemCaseName ?? item.PayItem.Description,
+                                               CurrencyCode = item.data?.CurrencyCode
+                                           } into paymentGroup
+                                           where paymentGroup.Key.PaymentType != null
+                                           select paymentGroup;
 
-                foreach (var payItem in groupedByPayItemType)
+                foreach (var paymentGroup in groupedByPayItemType)
                 {
-                    var baseCurrencyAmount = !String.IsNullOrEmpty(payItem.Key.CurrencyCode) ? payItem.Sum(x => x.data != null && x.data.BaseCurrencyAmount.HasValue ? CalculationHelper.GetAmount(x.x.ftPayItemCase, x.x.Quantity, x.data.BaseCurrencyAmount.Value) : 0) :
-                        payItem.Sum(x => CalculationHelper.GetAmount(x.x.ftPayItemCase, x.x.Quantity, x.x.Amount));
-                    var foreignCurrencyAmount = payItem.Sum(x => x.data != null && x.data.ForeignCurrencyAmount.HasValue ? CalculationHelper.GetAmount(x.x.ftPayItemCase, x.x.Quantity, x.data.ForeignCurrencyAmount.Value) : 0);
+                    var baseCurrencyAmount = !String.IsNullOrEmpty(paymentGroup.Key.CurrencyCode) ? paymentGroup.Sum(x => x.data != null && x.data.BaseCurrencyAmount.HasValue ? CalculationHelper.GetAmount(x.PayItem.ftPayItemCase, x.PayItem.Quantity, x.data.BaseCurrencyAmount.Value) : 0) :
+                        paymentGroup.Sum(x => CalculationHelper.GetAmount(x.PayItem.ftPayItemCase, x.PayItem.Quantity, x.PayItem.Amount));
+                    var foreignCurrencyAmount = paymentGroup.Sum(x => x.data != null && x.data.ForeignCurrencyAmount.HasValue ? CalculationHelper.GetAmount(x.PayItem.ftPayItemCase, x.PayItem.Quantity, x.data.ForeignCurrencyAmount.Value) : 0);
 
                     yield return new BonkopfZahlart
                     {
@@ -57,9 +57,9 @@ namespace jalrobex.Exports.DSFinVK.Factories.SingleRecordings
                         Z_ERSTELLUNG = dailyClosingMoment,
                         Z_NR = zNumber,
                         BON_ID = response.ftReceiptIdentification,
-                        ZAHLART_TYP = payItem.Key.PaymentType,
-                        ZAHLART_NAME = payItem.Key.PaymentName,
-                        ZAHLWAEH_CODE = payItem.Key.CurrencyCode,
+                        ZAHLART_TYP = paymentGroup.Key.PaymentType,
+                        ZAHLART_NAME = paymentGroup.Key.PaymentName,
+                        ZAHLWAEH_CODE = paymentGroup.Key.CurrencyCode,
                         BASISWAEH_BETRAG = baseCurrencyAmount != 0 ? baseCurrencyAmount : null,
                         ZAHLWAEH_BETRAG = foreignCurrencyAmount != 0 ? foreignCurrencyAmount : null,
                     };

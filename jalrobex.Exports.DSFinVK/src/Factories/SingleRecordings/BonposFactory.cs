@@ -83,7 +83,7 @@ namespace jalrobex.Exports.DSFinVK.Factories.SingleRecordings
                 GTIN = chargeItem.ProductBarcode,
                 WARENGR_ID = data?.ProductGroupId ?? _crc32.ComputeHash(chargeItem.ProductGroup)?.ToString(CultureInfo.InvariantCulture),
                 WARENGR = chargeItem.ProductGroup,
-                MENGE = ReviseQuanityWhenNegative(chargeItem.Quantity, chargeItem.Amount),
+                MENGE = ReviseQuantityWhenNegative(chargeItem.Quantity, chargeItem.Amount),
                 FAKTOR = chargeItem.UnitQuantity,
                 EINHEIT = chargeItem.Unit,
                 STK_BR = GetPricePerUnit(chargeItem)
@@ -113,7 +113,7 @@ namespace jalrobex.Exports.DSFinVK.Factories.SingleRecordings
                 GTIN = null,
                 WARENGR_ID = data?.MoneyGroupId ?? _crc32.ComputeHash(payItem.MoneyGroup)?.ToString(CultureInfo.InvariantCulture),
                 WARENGR = payItem.MoneyGroup,
-                MENGE = ReviseQuanityWhenNegative(payItem.Quantity, payItem.InverseAmount()),
+                MENGE = ReviseQuantityWhenNegative(payItem.Quantity, payItem.InverseAmount()),
                 FAKTOR = null,
                 EINHEIT = null,
                 STK_BR = Math.Abs(payItem.Amount),
@@ -131,6 +131,6 @@ namespace jalrobex.Exports.DSFinVK.Factories.SingleRecordings
             return chargeItem.Quantity == 0 ? Math.Abs(chargeItem.Amount) : Math.Abs(chargeItem.Amount) / Math.Abs(chargeItem.Quantity);
         }
 
-        internal static decimal ReviseQuanityWhenNegative(decimal quantity, decimal amount) => quantity < 0 || amount < 0 ? -Math.Abs(quantity) : Math.Abs(quantity);
+        internal static decimal ReviseQuantityWhenNegative(decimal quantity, decimal amount) => quantity < 0 || amount < 0 ? -Math.Abs(quantity) : Math.Abs(quantity);
     }
 }

@@ -9,6 +9,7 @@ using jalrobex.Exports.DSFinVK.Models;
 using jalrobex.Exports.DSFinVK.Models.SingleRecordings;
 using jalrobex.ifPOS.v1;
 using Microsoft.Extensions.Logging;
+using jalrobex.Exports.DSFinVK.Constants;
 
 namespace jalrobex.Exports.DSFinVK.Factories.SingleRecordings
 {
@@ -33,10 +34,10 @@ namespace jalrobex.Exports.DSFinVK.Factories.SingleRecordings
                 var bonposUstFromChargeItems = request.cbChargeItems?.Select((chargeItem, index) => Create(index, chargeItem, response, request.cbReceiptMoment, zNumber, dailyClosingMoment))
                                                ?? Enumerable.Empty<BonposUst>();
 
-                var ci = request.cbPayItems?.Where(x => x != null && x.MustBeTransformedToBusinessCase()).Select((chargeItem, index) => Create(index + bonposUstFromChargeItems.Count(), chargeItem, response, request, zNumber, dailyClosingMoment))
+                var bonposUstFromPayItems = request.cbPayItems?.Where(x => x != null && x.MustBeTransformedToBusinessCase()).Select((payItem, index) => Create(index + bonposUstFromChargeItems.Count(), payItem, response, request, zNumber, dailyClosingMoment))
                      ?? Enumerable.Empty<BonposUst>();
 
-                return bonposUstFromChargeItems.Concat(ci);
+                return bonposUstFromChargeItems.Concat(bonposUstFromPayItems);
             }
             else
             {
@@ -78,7 +79,7 @@ namespace jalrobex.Exports.DSFinVK.Factories.SingleRecordings
                 Z_NR = zNumber,
                 BON_ID = response.ftReceiptIdentification,
                 POS_ZEILE = position.ToString(CultureInfo.InvariantCulture),
-                UST_SCHLUESSEL = 5,
+                UST_SCHLUESSEL = DSFinVKConstants.VatKeys.NotTaxable,
                 POS_BRUTTO = amount,
                 POS_NETTO = amount,
                 POS_UST = decimal.Zero

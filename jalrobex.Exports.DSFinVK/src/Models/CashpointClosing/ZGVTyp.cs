@@ -2,6 +2,7 @@ using System;
 using CsvHelper.Configuration.Attributes;
 using jalrobex.Exports.DSFinVK.Csv;
 using jalrobex.Exports.DSFinVK.Csv.Attributes;
+using jalrobex.Exports.DSFinVK.Constants;
 
 namespace jalrobex.Exports.DSFinVK.Models.CashpointClosing
 {
@@ -19,13 +20,13 @@ namespace jalrobex.Exports.DSFinVK.Models.CashpointClosing
         [Index(6)]
         public int UST_SCHLUESSEL { get; set; }
 
-        [Index(7), Precision(5)]
+        [Index(7), Precision(Precisions.AggregatedCurrencyAmount)]
         public decimal Z_UMS_BRUTTO { get; set; }
 
-        [Index(8), Precision(5)]
+        [Index(8), Precision(Precisions.AggregatedCurrencyAmount)]
         public decimal Z_UMS_NETTO { get; set; }
 
-        [Index(9), Precision(5)]
+        [Index(9), Precision(Precisions.AggregatedCurrencyAmount)]
         public decimal Z_UST { get; set; }
 
         public ZGVTyp() { }

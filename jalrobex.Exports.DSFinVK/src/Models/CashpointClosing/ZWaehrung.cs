@@ -2,6 +2,7 @@ using System;
 using CsvHelper.Configuration.Attributes;
 using jalrobex.Exports.DSFinVK.Csv;
 using jalrobex.Exports.DSFinVK.Csv.Attributes;
+using jalrobex.Exports.DSFinVK.Constants;
 
 namespace jalrobex.Exports.DSFinVK.Models.CashpointClosing
 {
@@ -11,7 +12,7 @@ namespace jalrobex.Exports.DSFinVK.Models.CashpointClosing
         [Index(3), TypeConverter(typeof(StringLengthConverter)), MaxLength(3)]
         public string ZAHLART_WAEH { get; set; }
 
-        [Index(4), Precision(2)]
+        [Index(4), Precision(Precisions.AggregatedCurrencyAmount2Digits)]
         public decimal ZAHLART_BETRAG_WAEH { get; set; }
 
         public ZWaehrung() { }

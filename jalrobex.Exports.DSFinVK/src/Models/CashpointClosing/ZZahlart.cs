@@ -2,6 +2,7 @@ using System;
 using CsvHelper.Configuration.Attributes;
 using jalrobex.Exports.DSFinVK.Csv;
 using jalrobex.Exports.DSFinVK.Csv.Attributes;
+using jalrobex.Exports.DSFinVK.Constants;
 
 namespace jalrobex.Exports.DSFinVK.Models.CashpointClosing
 {
@@ -13,7 +14,7 @@ namespace jalrobex.Exports.DSFinVK.Models.CashpointClosing
         [Index(4), TypeConverter(typeof(StringLengthConverter)), MaxLength(60)]
         public string ZAHLART_NAME { get; set; }
 
-        [Index(5), Precision(2)]
+        [Index(5), Precision(Precisions.AggregatedCurrencyAmount2Digits)]
         public decimal Z_ZAHLART_BETRAG { get; set; }
 
         public ZZahlart() { }

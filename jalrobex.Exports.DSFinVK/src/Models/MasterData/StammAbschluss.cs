@@ -2,6 +2,7 @@ using System;
 using CsvHelper.Configuration.Attributes;
 using jalrobex.Exports.DSFinVK.Csv;
 using jalrobex.Exports.DSFinVK.Csv.Attributes;
+using jalrobex.Exports.DSFinVK.Constants;
 
 namespace jalrobex.Exports.DSFinVK.Models.MasterData
 {
@@ -40,10 +41,10 @@ namespace jalrobex.Exports.DSFinVK.Models.MasterData
         [Index(13), TypeConverter(typeof(StringLengthConverter)), MaxLength(15)]
         public string USTID { get; set; }
 
-        [Index(14), Precision(2)]
+        [Index(14), Precision(Precisions.AggregatedCurrencyAmount2Digits)]
         public decimal Z_SE_ZAHLUNGEN { get; set; }
 
-        [Index(15), Precision(2)]
+        [Index(15), Precision(Precisions.AggregatedCurrencyAmount2Digits)]
         public decimal Z_SE_BARZAHLUNGEN { get; set; }
     }
 }

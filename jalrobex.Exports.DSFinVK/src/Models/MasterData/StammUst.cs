@@ -2,6 +2,7 @@ using System;
 using CsvHelper.Configuration.Attributes;
 using jalrobex.Exports.DSFinVK.Csv;
 using jalrobex.Exports.DSFinVK.Csv.Attributes;
+using jalrobex.Exports.DSFinVK.Constants;
 
 namespace jalrobex.Exports.DSFinVK.Models.MasterData
 {
@@ -10,7 +11,7 @@ namespace jalrobex.Exports.DSFinVK.Models.MasterData
         [Index(3)]
         public int UST_SCHLUESSEL { get; set; }
 
-        [Index(4), Precision(2)]
+        [Index(4), Precision(Precisions.VatRate)]
         public decimal UST_SATZ { get; set; }
 
         [Index(5), TypeConverter(typeof(StringLengthConverter)), MaxLength(55)]

@@ -2,6 +2,7 @@ using CsvHelper.Configuration.Attributes;
 using jalrobex.Exports.DSFinVK.Csv;
 using jalrobex.Exports.DSFinVK.Csv.Attributes;
 using System;
+using jalrobex.Exports.DSFinVK.Constants;
 
 namespace jalrobex.Exports.DSFinVK.Models.SingleRecordings
 {
@@ -73,7 +74,7 @@ namespace jalrobex.Exports.DSFinVK.Models.SingleRecordings
         /// Summe des Bons inklusive Umsatzsteuer.
         /// </summary>
         [Index(13)]
-        [Precision(2)]
+        [Precision(Precisions.CurrencyAmount)]
         public decimal UMS_BRUTTO { get; set; }
         /// <summary>
         /// Name des Kunden der den Bon bezahlt hat.

@@ -2,6 +2,7 @@ using CsvHelper.Configuration.Attributes;
 using jalrobex.Exports.DSFinVK.Csv;
 using jalrobex.Exports.DSFinVK.Csv.Attributes;
 using System;
+using jalrobex.Exports.DSFinVK.Constants;
 
 namespace jalrobex.Exports.DSFinVK.Models.SingleRecordings
 {
@@ -23,18 +24,18 @@ namespace jalrobex.Exports.DSFinVK.Models.SingleRecordings
         /// Brutto-Wert
         /// </summary>
         [Index(5)]
-        [Precision(2)]
+        [Precision(Precisions.CurrencyAmount)]
         public decimal BON_BRUTTO { get; set; }
         /// <summary>
         /// Netto-Wert
         /// </summary>
-        [Precision(2)]
+        [Precision(Precisions.CurrencyAmount)]
         [Index(6)]
         public decimal BON_NETTO { get; set; }
         /// <summary>
         /// Umsatzsteuer-Wert
         /// </summary>
-        [Precision(2)]
+        [Precision(Precisions.CurrencyAmount)]
         [Index(7)]
         public decimal BON_UST { get; set; }
     }

@@ -2,6 +2,7 @@ using CsvHelper.Configuration.Attributes;
 using jalrobex.Exports.DSFinVK.Csv;
 using jalrobex.Exports.DSFinVK.Csv.Attributes;
 using System;
+using jalrobex.Exports.DSFinVK.Constants;
 
 namespace jalrobex.Exports.DSFinVK.Models.SingleRecordings
 {
@@ -39,13 +40,13 @@ namespace jalrobex.Exports.DSFinVK.Models.SingleRecordings
         /// Summerbetrag by Zahlart. 
         /// </summary>
         [Index(7)]
-        [Precision(2)]
+        [Precision(Precisions.CurrencyAmount)]
         public decimal? ZAHLWAEH_BETRAG { get; set; }
         /// <summary>
         /// Summerbetrag by Zahlart, konvertiert nach Basiswährung.
         /// </summary>
         [Index(8)]
-        [Precision(2)]
+        [Precision(Precisions.CurrencyAmount)]
         public decimal? BASISWAEH_BETRAG { get; set; }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using CsvHelper.Configuration.Attributes;
 using jalrobex.Exports.DSFinVK.Csv;
 using jalrobex.Exports.DSFinVK.Csv.Attributes;
+using jalrobex.Exports.DSFinVK.Constants;
 
 namespace jalrobex.Exports.DSFinVK.Models.SingleRecordings
 {
@@ -49,7 +50,7 @@ namespace jalrobex.Exports.DSFinVK.Models.SingleRecordings
         [Index(16), TypeConverter(typeof(StringLengthConverter)), MaxLength(50)]
         public string WARENGR { get; set; }
 
-        [Index(17), Precision(3)]
+        [Index(17), Precision(Precisions.Quantity)]
         public decimal MENGE { get; set; }
 
         [Index(18), Precision(3)]
@@ -58,7 +59,7 @@ namespace jalrobex.Exports.DSFinVK.Models.SingleRecordings
         [Index(19), TypeConverter(typeof(StringLengthConverter)), MaxLength(50)]
         public string EINHEIT { get; set; }
 
-        [Index(20), Precision(5)]
+        [Index(20), Precision(Precisions.PricePerUnit)]
         public decimal STK_BR { get; set; }
     }
 }

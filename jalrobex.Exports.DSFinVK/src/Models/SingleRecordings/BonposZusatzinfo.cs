@@ -2,6 +2,7 @@ using System;
 using CsvHelper.Configuration.Attributes;
 using jalrobex.Exports.DSFinVK.Csv;
 using jalrobex.Exports.DSFinVK.Csv.Attributes;
+using jalrobex.Exports.DSFinVK.Constants;
 
 namespace jalrobex.Exports.DSFinVK.Models.SingleRecordings
 {
@@ -28,7 +29,7 @@ namespace jalrobex.Exports.DSFinVK.Models.SingleRecordings
         [Index(9), TypeConverter(typeof(StringLengthConverter)), MaxLength(50)]
         public string ZI_WARENGR { get; set; }
 
-        [Index(10), Precision(3)]
+        [Index(10), Precision(Precisions.Quantity)]
         public decimal ZI_MENGE { get; set; }
 
         [Index(11), Precision(3)]
@@ -40,13 +41,13 @@ namespace jalrobex.Exports.DSFinVK.Models.SingleRecordings
         [Index(13)]
         public int ZI_UST_SCHLUESSEL { get; set; }
 
-        [Index(14), Precision(5)]
+        [Index(14), Precision(Precisions.PricePerUnit)]
         public decimal ZI_BASISPREIS_BRUTTO { get; set; }
 
-        [Index(15), Precision(5)]
+        [Index(15), Precision(Precisions.PricePerUnit)]
         public decimal ZI_BASISPREIS_NETTO { get; set; }
 
-        [Index(16), Precision(5)]
+        [Index(16), Precision(Precisions.PricePerUnit)]
         public decimal ZI_BASISPREIS_UST { get; set; }
     }
 }
