@@ -31,7 +31,7 @@ namespace jalrobex.Exports.DSFinVK
             };
         }
 
-        public async Task Process(IList<ReceiptEntry> receiptEntries, List<ReceiptReferencesGroupedData> receiptReferences, long zNumber, string targetDirectory, Common.Models.TseData tseData)
+        public async Task Process(IList<ReceiptEntry> receiptEntries, List<ReceiptReferencesGroupedData> receiptReferences, long zNumber, string targetDirectory, TseData tseData)
         {
             var receiptJournal = receiptEntries.Last().ReceiptJournal;
             var dailyClosingQueueItem = receiptEntries.Last().QueueItem;

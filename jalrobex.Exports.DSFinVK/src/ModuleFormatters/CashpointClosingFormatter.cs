@@ -31,7 +31,7 @@ namespace jalrobex.Exports.DSFinVK.ModuleFormatters
         }
 
 
-        public async Task ProcessAsync(string targetDirectory, IList<ReceiptEntry> receiptEntries, DailyClosingParameters parameters, System.Collections.Generic.List<ReceiptReferencesGroupedData> receiptReferences, Common.Models.TseData tseData)
+        public async Task ProcessAsync(string targetDirectory, IList<ReceiptEntry> receiptEntries, DailyClosingParameters parameters, List<ReceiptReferencesGroupedData> receiptReferences, TseData tseData)
         {
             _logger.LogDebug("Creating cashpoint closing module to " + targetDirectory + ".");
 
@@ -45,19 +45,19 @@ namespace jalrobex.Exports.DSFinVK.ModuleFormatters
         }
 
         
-        private async Task CreateBusinessCasesFileAsync(string targetDirectory, System.Collections.Generic.IEnumerable<ifPOS.v1.ReceiptRequest> requests, DailyClosingParameters parameters)
+        private async Task CreateBusinessCasesFileAsync(string targetDirectory, IEnumerable<ifPOS.v1.ReceiptRequest> requests, DailyClosingParameters parameters)
         {
             var entities = _gvTypFactory.Create(requests, parameters.ZNumber, parameters.DailyClosingMoment);
             await _csvGenerator.WriteAsync(Path.Combine(targetDirectory, "businesscases.csv"), entities);
         }
         
-        private async Task CreatePaymentFileAsync(string targetDirectory, System.Collections.Generic.IEnumerable<ifPOS.v1.ReceiptRequest> requests, DailyClosingParameters parameters)
+        private async Task CreatePaymentFileAsync(string targetDirectory, IEnumerable<ifPOS.v1.ReceiptRequest> requests, DailyClosingParameters parameters)
         {
             var entities = _zahlartFactory.Create(requests, parameters.ZNumber, parameters.DailyClosingMoment);
             await _csvGenerator.WriteAsync(Path.Combine(targetDirectory, "payment.csv"), entities);
         }
         
-        private async Task CreateCashPerCurrencyFileAsync(string targetDirectory, System.Collections.Generic.IEnumerable<ifPOS.v1.ReceiptRequest> requests, DailyClosingParameters parameters)
+        private async Task CreateCashPerCurrencyFileAsync(string targetDirectory, IEnumerable<ifPOS.v1.ReceiptRequest> requests, DailyClosingParameters parameters)
         {
             var entities = _waehrungenFactory.Create(requests, parameters.ZNumber, parameters.DailyClosingMoment);
             await _csvGenerator.WriteAsync(Path.Combine(targetDirectory, "cash_per_currency.csv"), entities);

@@ -45,7 +45,7 @@ namespace jalrobex.Exports.DSFinVK.ModuleFormatters
         }
 
 
-        public async Task ProcessAsync(string targetDirectory, IList<ReceiptEntry> receiptEntries, DailyClosingParameters parameters, List<ReceiptReferencesGroupedData> receiptReferences = null, Common.Models.TseData tseData = null)
+        public async Task ProcessAsync(string targetDirectory, IList<ReceiptEntry> receiptEntries, DailyClosingParameters parameters, List<ReceiptReferencesGroupedData> receiptReferences = null, TseData tseData = null)
         {
             _logger.LogDebug("Creating master data module.");
 
@@ -142,7 +142,7 @@ namespace jalrobex.Exports.DSFinVK.ModuleFormatters
             await _csvGenerator.WriteAsync(Path.Combine(targetDirectory, "vat.csv"), entities);
         }
 
-        private async Task CreateStammTSEFileAsync(string targetDirectory, ReceiptResponse dailyClosingResponse, DailyClosingParameters parameters, Common.Models.TseData tseData)
+        private async Task CreateStammTSEFileAsync(string targetDirectory, ReceiptResponse dailyClosingResponse, DailyClosingParameters parameters, TseData tseData)
         {
             var entity = _stammTSEFactory.Create(dailyClosingResponse, parameters.ZNumber, parameters.DailyClosingMoment, tseData);
             await _csvGenerator.WriteAsync(Path.Combine(targetDirectory, "tse.csv"), new[] {entity});
