@@ -84,7 +84,10 @@ namespace jalrobex.service.launcher.Tests
             var logFile = SetDomainData("jalrobex.Middleware.Helper.Log");
             AppDomain.CurrentDomain.SetData("TelemetryOptOut", false);
             var channel = new RecordingChannel();
+            var defaultChannel = Microsoft.ApplicationInsights.Extensibility.TelemetryConfiguration.Active.TelemetryChannel;
             Microsoft.ApplicationInsights.Extensibility.TelemetryConfiguration.Active.TelemetryChannel = channel;
+            // The replaced channel's sender thread would otherwise outlive the test.
+            defaultChannel.Dispose();
             var helper = new HelperNutShell();
             helper.Start(AppDomain.CurrentDomain, new PackageConfiguration { Id = Guid.NewGuid(), Package = "jalrobex.Middleware.Helper.Log", Version = "1.3.0" });
             helper.StartEnd();
